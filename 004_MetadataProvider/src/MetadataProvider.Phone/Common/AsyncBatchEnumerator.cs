@@ -1,0 +1,210 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Windows.UI.Xaml.Controls;
+
+namespace Nokia.MetadataProvider.Common
+{
+    /// <summary>
+    /// Class for computing the results of an Enumerator in batches.
+    /// </summary>
+    /// <typeparam name="TInput">The type of the input</typeparam>
+    /// <typeparam name="TResult">The type of the result of this batch operation</typeparam>
+    /// <typeparam name="TIntermediate">The type of the intermediary between TInput and TResult</typeparam>
+    internal class AsyncBatchEnumerator<TInput, TResult, TIntermediate> : IAsyncEnumerator<TInput, TResult>
+    {
+        private int _currentItemCount;
+        private TInput _input;
+        private IEnumerator<TIntermediate> _intermediateEnumerator;
+        private bool _isDisposed;
+        private int _batchEnd;
+        
+        #region IAsyncEnumerator Members
+        /// <summary>
+        /// Batch size used in Initialize(TInput) method
+        /// </summary>
+        public int BatchSize
+        {
+            get;
+            private set;
+        }
+
+        public Task<TResult> Current
+        {
+            get { return GetCurrentAsync(); }
+        }
+
+        object IEnumerator.Current
+        {
+            get { return Current; }
+        }
+
+        /// <summary>
+        /// This can be used to set up a getter that is asynchronous itself, just in case the client needs one for this specific type of enumerator
+        /// </summary>
+        public Func<TIntermediate, Task<TResult>> CurrentAsyncGetter
+        { get; set; }
+
+        /// <summary>
+        /// This can be used to set up a getter in case the client needs one for this specific type of enumerator
+        /// </summary>
+        public Func<TIntermediate, TResult> CurrentGetter
+        { get; set; }
+
+        /// <summary>
+        /// This is used to set up the initializer that loads a batch, given the input and the first and last index of the batch.
+        /// </summary>
+        public Func<TInput, int, int, Task<IEnumerable<TIntermediate>>> BatchInitializer
+        { get; set; }
+
+        /// <summary>
+        /// Returns whether or not this enumerator was initialized
+        /// </summary>
+        public bool IsInitialized
+        {
+            get { return _intermediateEnumerator != null; }
+        }
+
+        public AsyncBatchEnumerator(int batchSize)
+        {
+            BatchSize = Math.Max(batchSize, 0);
+            _currentItemCount = 0;
+            _batchEnd = 0;
+        }
+
+        /// <summary>
+        /// This method releases the resources of this enumerator.
+        /// </summary>
+        public void Dispose()
+        {
+            if(! _isDisposed)
+            {
+                if(_intermediateEnumerator != null)
+                {
+                    _intermediateEnumerator.Dispose();
+
+                    _intermediateEnumerator = null;
+                }
+
+                _isDisposed = true;
+            }
+        }
+
+        /// <summary>
+        /// This is an asynchronous equivalent of the Current property, loading the next batch when needed
+        /// </summary>
+        public async Task<TResult> GetCurrentAsync()
+        {
+            AssertIsInitialized();
+
+            bool moreItemsExist = await EnsureMoreItemsExist();
+            if(moreItemsExist)
+            {
+                var intermediate = _intermediateEnumerator.Current;
+                _currentItemCount++;
+
+                if(CurrentAsyncGetter != null)
+                    return await CurrentAsyncGetter(intermediate);
+
+                if(CurrentGetter != null)
+                    return CurrentGetter(intermediate);
+
+                throw new InvalidOperationException("There aren't any getters set.");
+            }
+            else
+            {
+                return default(TResult);
+            }
+        }
+
+        /// <summary>
+        /// Returns ourselves
+        /// </summary>
+        /// <returns>The enumerator itself</returns>
+        public IEnumerator<Task<TResult>> GetEnumerator()
+        {
+            return this;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return this;
+        }
+
+        /// <summary>
+        /// Stores the input and loads the first batch, unless the enumerator is already initialized.
+        /// </summary>
+        /// <param name="input">the input just like that</param>
+        public async Task Initialize(TInput input)
+        {
+            if(!IsInitialized)
+            {
+                _input = input;
+                await InitializeNextBatch();
+            }
+        }
+
+        /// <summary>
+        /// Moves to the next item; at the end of a full batch it reports that more items may follow
+        /// </summary>
+        /// <returns>true if it's moved, false otherwise</returns>
+        public bool MoveNext()
+        {
+            AssertIsInitialized();
+            var result = _intermediateEnumerator.MoveNext();
+
+            if(! result)
+            {
+                result = _currentItemCount == _batchEnd;
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// This just throws an exception. DO NOT use this method.
+        /// </summary>
+        public void Reset()
+        {
+            throw new NotSupportedException();
+        }
+
+        private bool AssertIsInitialized()
+        {
+            if(!IsInitialized)
+            {
+                throw new InvalidOperationException("The AsyncBatchEnumerator must be initialized.");
+            }
+
+            return true;
+        }
+        #endregion
+
+        private async Task<bool> EnsureMoreItemsExist()
+        {
+            if(_currentItemCount == _batchEnd)
+            {
+                await InitializeNextBatch();
+
+                return MoveNext();
+            }
+
+            return true;
+        }
+
+        private async Task InitializeNextBatch()
+        {
+            if(_currentItemCount >= _batchEnd)
+            {   
+                if(BatchInitializer == null)
+                    throw new InvalidOperationException("There is no initializer set.");
+
+                _batchEnd += BatchSize;
+                var results = await BatchInitializer(_input, _currentItemCount, _batchEnd - 1);
+                _intermediateEnumerator = results == null ? null : results.GetEnumerator();
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Nokia.MetadataProvider.Common
+{
+    internal delegate void TimerCallback(object state);
+}

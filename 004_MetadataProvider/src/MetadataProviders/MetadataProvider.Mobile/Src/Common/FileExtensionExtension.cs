@@ -1,0 +1,14 @@
+namespace Nokia.MetadataProvider.Common
+{
+    internal enum FileExtension
+    {
+        [Description(".gif")]
+        GIF,
+        [Description(".jpg")]
+        JPG,
+        [Description(".jpeg")]
+        JPEG,
+        [Description(".npo")]
+        NPO
+    }
+}

@@ -1,0 +1,31 @@
+namespace Nokia.MetadataProvider.Sources.Flickr.API
+{
+    public enum FlickrExtra
+    {
+        description,
+        license,
+        date_upload,
+        date_taken,
+        owner_name,
+        icon_server,
+        original_format,
+        last_update,
+        geo,
+        tags,
+        machine_tags,
+        o_dims,
+        views,
+        media,
+        path_alias,
+        url_o,
+        url_t,
+        url_sq,
+        url_q,
+        url_s,
+        url_n,
+        url_m,
+        url_z,
+        url_c,
+        url_l
+    }
+}

@@ -1,0 +1,9 @@
+namespace Nokia.MetadataProvider.Sources.Picasa.API
+{
+    public enum PicasaEntryType
+    {
+        Photo,
+        Video,
+        Album
+    }
+}

@@ -1,0 +1,34 @@
+namespace StoryRendererController
+{
+    public class Analytics
+    {
+        public enum StoryRendererAnalyticsEvent
+        {
+            Started,
+            ReplayStarted,
+            PlaybackFinished,
+            VideoSaved,
+            ShowShareMediaTask,
+            StoryRendererPageConstructor,
+            StoryRendererPageNavigatedTo,
+            StoryRendererPageNavigatedFrom,
+            MenuEditItemTapped,
+            MenuReplayItemTapped,
+            MenuShareItemTapped,
+            MenuSaveItemTapped,
+            EditSelectMusicTapped,
+            EditSelectContentTapped,
+            EditRandomiseTapped
+        }
+
+        public static void AnalyticsEvent(StoryRendererAnalyticsEvent name)
+        {
+            string e = name.ToString();
+            // Call application provider analytics event call
+            if (StoryRendererInterface.Instance.AnalyticsEvent != null)
+            {
+                StoryRendererInterface.Instance.AnalyticsEvent(e);
+            }
+        }
+    }
+}
