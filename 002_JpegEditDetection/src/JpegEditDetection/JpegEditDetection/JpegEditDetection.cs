@@ -101,14 +101,14 @@ namespace Lumia.JpegEditDetectionLibrary
         /// <returns></returns>
         static JpegEditDetection.EditDetectionResult GenerateEditDetectionResult(JpegApplicationDataParser jpegContainer, int byteCountExcludingDataBeforeSOF)
         {
-            byte[] editDetectionData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.AppFF, JpegEditDetectionAppMarker.MarkerSegmentIdentifier);
+            byte[] editDetectionData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.APPF, JpegEditDetectionAppMarker.MarkerSegmentIdentifier);
             JpegEditDetection.EditDetectionResult result = JpegEditDetection.EditDetectionResult.EditDetectionMarkerNotFound;
             if (editDetectionData != null)
             {
                 try
                 {
                     // Get orientation from the JPEG EXIF data
-                    byte[] exifData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.APP1);
+                    byte[] exifData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.EXIF);
                     UInt16 orientationFromExif = ExifOrientationParser.GetExifOrientation(exifData);
 
                     JpegEditDetectionAppMarker marker = new JpegEditDetectionAppMarker(editDetectionData);
@@ -168,7 +168,7 @@ namespace Lumia.JpegEditDetectionLibrary
                     UInt16 orientationFromEXIF = 0;
 
                     // Get orientation from the JPEG EXIF data
-                    byte[] exifData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.APP1);
+                    byte[] exifData = jpegContainer.GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.EXIF);
                     if (exifData != null)
                     {
                         orientationFromEXIF = ExifOrientationParser.GetExifOrientation(exifData);
@@ -178,10 +178,10 @@ namespace Lumia.JpegEditDetectionLibrary
                     JpegEditDetectionAppMarker appMarkerForEditDetection = new JpegEditDetectionAppMarker(numberOfBytesScannedExcludingDataBeforeSOF, orientationFromEXIF, actionCode);
 
                     // Remove it's the Application Marker is already present in the input .jpg if any
-                    jpegContainer.DeleteApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.AppFF, JpegEditDetectionAppMarker.MarkerSegmentIdentifier);
+                    jpegContainer.DeleteApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.APPF, JpegEditDetectionAppMarker.MarkerSegmentIdentifier);
 
                     // Add the edit detection application marker
-                    jpegContainer.InsertApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.AppFF, appMarkerForEditDetection.ConvertToBinary());
+                    jpegContainer.InsertApplicationMarkerSegment(JpegApplicationDataParser.ApplicationMarkers.APPF, appMarkerForEditDetection.ConvertToBinary());
 
                     result = jpegContainer.ReconstructJpeg();
                 }

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Text;
+
+namespace Backend.Tests
+{
+    /// <summary>Builds small JPEGs: SOI, APP0 JFIF, APP1 Exif with an orientation tag, [APP1 XMP], SOF0, scan bytes, EOI.</summary>
+    internal static class TestJpeg
+    {
+        public static byte[] Build(ushort orientation = 1, bool xmp = false, int scanBytes = 16)
+        {
+            var jpeg = new List<byte> { 0xFF, 0xD8 };
+            Segment(jpeg, 0xE0, Concat(Encoding.ASCII.GetBytes("JFIF\0"), new byte[] { 1, 1, 0, 0, 1, 0, 1, 0, 0 }));
+            // Exif header, little-endian TIFF header, IFD0 at 8 with one entry: tag 0x0112, SHORT, count 1
+            byte[] exif =
+            {
+                0x45, 0x78, 0x69, 0x66, 0, 0,
+                0x49, 0x49, 0x2A, 0, 8, 0, 0, 0,
+                1, 0,
+                0x12, 0x01, 3, 0, 1, 0, 0, 0, (byte)orientation, (byte)(orientation >> 8), 0, 0,
+                0, 0, 0, 0,
+            };
+            Segment(jpeg, 0xE1, exif);
+            if (xmp)
+            {
+                Segment(jpeg, 0xE1, Encoding.ASCII.GetBytes("http://ns.adobe.com/xap/1.0/\0<x:xmpmeta/>"));
+            }
+            Segment(jpeg, 0xC0, new byte[] { 8, 0, 1, 0, 1, 1, 1, 0x11, 0 });
+            for (int i = 0; i < scanBytes; i++)
+            {
+                jpeg.Add((byte)(i * 7 + 1));
+            }
+            jpeg.AddRange(new byte[] { 0xFF, 0xD9 });
+            return jpeg.ToArray();
+        }
+
+        /// <summary>Index of the orientation value within a JPEG built above.</summary>
+        public const int OrientationOffset = 2 + 4 + 14 + 4 + 6 + 8 + 2 + 8;
+
+        private static void Segment(List<byte> jpeg, byte marker, byte[] payload)
+        {
+            int length = payload.Length + 2;
+            jpeg.AddRange(new byte[] { 0xFF, marker, (byte)(length >> 8), (byte)length });
+            jpeg.AddRange(payload);
+        }
+
+        private static byte[] Concat(byte[] a, byte[] b)
+        {
+            var all = new byte[a.Length + b.Length];
+            a.CopyTo(all, 0);
+            b.CopyTo(all, a.Length);
+            return all;
+        }
+    }
+}
