@@ -129,12 +129,17 @@ namespace AlbumStoreUserControl
             if (useCaption)
             {
                 m_captionView = new CaptionUserControl();
+                m_captionView.OnCaptionChanged += CaptionTextUpdated;
+                m_captionView.OnBackPressed += m_captionView_OnBackPressed;
                 m_captionView.Visibility = Visibility.Collapsed;
                 RootLayout.Children.Add(m_captionView);
                 RegisterOverlaidUIElement(m_captionView);
             }
 
             m_mouseOverlayView = new MouseOverlayUserControl();
+            m_mouseOverlayView.OnFlickToNext += FlickToNext;
+            m_mouseOverlayView.OnFlickToPrevious += FlickToPrevious;
+            m_mouseOverlayView.OnKeyCommand += KeyCommand;
 
         
             m_videoUI = new VideoUIUserControl(InternalViewSystem);
@@ -187,6 +192,11 @@ namespace AlbumStoreUserControl
             }
 
             initSemanticZoom();
+
+            m_tapRecognizer.OnSingleTapConfirmed += m_tapRecognizer_OnSingleTapConfirmed;
+            SizeChanged += AlbumStoreUserControl_SizeChanged;
+            CoreWindow.GetForCurrentThread().Activated += CoreWindow_Activated;
+            CoreApplication.Suspending += CoreApplication_Suspending;
 
             m_blockHideUITimer.Interval = new TimeSpan(m_blockHideUITime);
             m_blockHideUITimer.Tick += BlockHideUITimer_Tick;
@@ -368,7 +378,7 @@ namespace AlbumStoreUserControl
             if (m_captionView != null)
             {
                 // Caption first because it is the only awaited UI element
-                await m_captionView.UpdateCaption();
+                await UpdateCaption();
                 m_captionView.FadeIn();
             }
 
@@ -797,6 +807,40 @@ namespace AlbumStoreUserControl
                     m_autoFlick = new AutoFlick(this, (parent as Page).BottomAppBar as CommandBar, m_startInFlickMode);
                 }
             }
+        }
+
+        /// <summary>
+        /// Prepares the drawing surface once: the panel behind the overlays, and the renderer's events and the frame loop hooked.
+        /// </summary>
+        private void InitDrawingSurface()
+        {
+            if (m_drawingSurfaceInitialized)
+            {
+                return;
+            }
+
+            Panel = new SwapChainPanel();
+            RootLayout.Children.Insert(0, Panel);
+
+            InternalViewSystem.OnImageInteractionStarted += InternalViewSystem_OnImageInteractionStarted;
+            InternalViewSystem.OnBeforeTearDown += InternalViewSystem_OnBeforeTearDown;
+            InternalViewSystem.OnContentRemoved += InternalViewSystem_OnContentRemoved;
+            InternalViewSystem.OnFlickStarted += InternalViewSystem_OnFlickStarted;
+            InternalViewSystem.OnGoingToSemanticView += InternalViewSystem_OnGoingToSemanticView;
+            InternalViewSystem.OnMediaEvent += InternalViewSystem_OnMediaEvent;
+            InternalViewSystem.OnIndexSelected += InternalViewSystem_OnIndexSelected;
+            InternalViewSystem.OnSemanticZoomStateChanged += InternalViewSystem_OnSemanticZoomStateChanged;
+            InternalViewSystem.OnIndexChanged += ViewSystem_OnIndexChanged;
+            InternalViewSystem.RequestAdditionalFrame += InternalViewSystem_RequestAdditionalFrame;
+            CompositionTarget.Rendering += CompositionTarget_Rendering;
+
+            m_videoUI.Init();
+            if (m_debugUI != null)
+            {
+                m_debugUI.Init();
+            }
+
+            m_drawingSurfaceInitialized = true;
         }
 
         public void DebugFillTextureCache()

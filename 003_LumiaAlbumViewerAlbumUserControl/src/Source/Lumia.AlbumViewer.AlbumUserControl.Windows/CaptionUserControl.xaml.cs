@@ -43,6 +43,13 @@ namespace AlbumStoreUserControl
             this.HorizontalAlignment = HorizontalAlignment.Left;
 
             m_blockFadeOutTimer.Interval = new TimeSpan(m_blockFadeOutTime);
+            m_blockFadeOutTimer.Tick += BlockFadeOutTimer_Tick;
+            FadeOutStoryboard.Completed += OutAnimation_Completed;
+            SlideOutStoryboard.Completed += OutAnimation_Completed;
+            CaptionTextBox.GotFocus += CaptionGotFocus;
+            CaptionTextBox.LostFocus += PortraitCaptionLostFocus;
+            Loaded += CaptionLoaded;
+            Window.Current.SizeChanged += WindowSizeChanged;
             m_blockFadeOut = false;
 
             this.mOutAnimationRunning = false;
