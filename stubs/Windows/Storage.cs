@@ -16,6 +16,10 @@ namespace Windows.Storage
 
         public string Path { get; }
 
+        public bool IsAvailable => File.Exists(Path);
+
+        public global::System.DateTimeOffset DateCreated => new global::System.DateTimeOffset(File.GetCreationTime(Path));
+
         public static IAsyncOperation<StorageFile> GetFileFromPathAsync(string path)
         {
             return new TaskAsyncOperation<StorageFile>(Task.Run(() =>

@@ -17,9 +17,9 @@ namespace Backend.Tests
             File.WriteAllBytes(path, stamped);
             try
             {
-                Assert.Equal((Result)0, JpegEditDetection.Detect(stamped));
-                Assert.Equal((Result)0, JpegEditDetection.Detect(new MemoryStream(stamped)));
-                Assert.Equal((Result)0, JpegEditDetection.Detect(path));
+                Assert.Equal(Result.IdentityConfirmed, JpegEditDetection.Detect(stamped));
+                Assert.Equal(Result.IdentityConfirmed, JpegEditDetection.Detect(new MemoryStream(stamped)));
+                Assert.Equal(Result.IdentityConfirmed, JpegEditDetection.Detect(path));
             }
             finally
             {

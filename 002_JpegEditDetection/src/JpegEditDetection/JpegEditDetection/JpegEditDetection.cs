@@ -43,6 +43,7 @@ namespace Lumia.JpegEditDetectionLibrary
     {
         public enum EditDetectionResult
         {
+            IdentityConfirmed = 0,
             EditDetectionMarkerNotFound = 1 << 0,
             ByteCountExcludingDataBeforeSOFChanged = 1 << 1,
             ExifOrientationChanged = 1 << 2,

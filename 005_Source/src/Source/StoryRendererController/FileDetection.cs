@@ -2,7 +2,6 @@ using System;
 using Lumia.JpegEditDetectionLibrary;
 using Windows.Storage;
 using ExifTagReader;
-using Windows.UI.Xaml.Resources;
 
 namespace StoryRendererController
 {
@@ -116,7 +115,7 @@ namespace StoryRendererController
                     if (FileExists(livingFile))
                     {
                         // Check whether the jpg still matches the video
-                        JpegEditDetection.EditDetectionResult result = JpegEditDetection.EditDetectionResult.IdentityUncertain;
+                        JpegEditDetection.EditDetectionResult result = JpegEditDetection.EditDetectionResult.EditDetectionMarkerNotFound;
                         try
                         {
                             result = JpegEditDetection.Detect(fileName);
@@ -130,7 +129,7 @@ namespace StoryRendererController
                         {
                             playbackFile = livingFile;
                         }
-                        else if (result == JpegEditDetection.EditDetectionResult.IdentityUncertain)
+                        else if (result == JpegEditDetection.EditDetectionResult.EditDetectionMarkerNotFound)
                         {
                             if (AreFileTimesCloseEnough(fileName, livingFile))
                             {

@@ -1,5 +1,3 @@
-using Windows.UI.Xaml.Media;
-
 namespace StoryRendererController
 {
     public class PlatformDetection
