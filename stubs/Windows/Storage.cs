@@ -1,5 +1,6 @@
-// Stand-in for Windows.Storage (StorageFile) and Windows.Storage.Streams (the file's read stream and
-// DataReader), over System.IO: a StorageFile is a path on the local file system.
+// Stand-in for Windows.Storage (StorageFile, StorageFolder, ApplicationData, FileIO) and Windows.Storage.Streams
+// (the file's read stream and DataReader), over System.IO: a StorageFile or StorageFolder is a path on the local
+// file system; the app's local folder is LocalApplicationData/Backend.
 using global::System.IO;
 using global::System.Threading.Tasks;
 using Windows.Foundation;
@@ -7,9 +8,58 @@ using Windows.Storage.Streams;
 
 namespace Windows.Storage
 {
+    public enum CreationCollisionOption
+    {
+        OpenIfExists = 3,
+    }
+
+    public sealed class ApplicationData
+    {
+        private ApplicationData()
+        {
+        }
+
+        public static ApplicationData Current { get; } = new ApplicationData();
+
+        public StorageFolder LocalFolder { get; } = new StorageFolder(global::System.IO.Path.Combine(
+            global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData), "Backend"));
+    }
+
+    public sealed class StorageFolder
+    {
+        internal StorageFolder(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; }
+
+        /// <summary>Creates the file (a relative name, '\\' or '/' between folders) and the folders it needs.</summary>
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption options)
+        {
+            return new TaskAsyncOperation<StorageFile>(Task.Run(() =>
+            {
+                string path = global::System.IO.Path.Combine(Path, desiredName.Replace('\\', '/'));
+                Directory.CreateDirectory(global::System.IO.Path.GetDirectoryName(path));
+                using (new FileStream(path, FileMode.OpenOrCreate))
+                {
+                }
+                return new StorageFile(path);
+            }));
+        }
+    }
+
+    public static class FileIO
+    {
+        public static IAsyncAction AppendTextAsync(StorageFile file, string contents)
+        {
+            return new TaskAsyncAction(File.AppendAllTextAsync(file.Path, contents));
+        }
+    }
+
     public sealed class StorageFile
     {
-        private StorageFile(string path)
+        internal StorageFile(string path)
         {
             Path = path;
         }

@@ -19,7 +19,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         {
             var item = await _accessBehavior.GetVideoInformation(id).ConfigureAwait(false);
 
-            return SkyDriveSource.ViewableMediaFromItem(item);
+            return await GetVideoMetadataAsync(item);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ namespace Nokia.MetadataProvider
     using System.Collections.Generic;
     using System.Threading;
     using System.Threading.Tasks;
-    using Microsoft.Live;
     using Nokia.MetadataProvider.Common;
     using Nokia.MetadataProvider.Notifications;
     using Metadata;

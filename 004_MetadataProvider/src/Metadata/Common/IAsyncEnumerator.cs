@@ -15,7 +15,7 @@ namespace Nokia.MetadataProvider.Common
     //   TResult:
     //     The type of object that will be returned for each items.
 
-    internal interface IAsyncEnumerator<TInput, TResult>
+    internal interface IAsyncEnumerator<TInput, TResult> : IEnumerable<Task<TResult>>, IEnumerator<Task<TResult>>
 
     {
         //

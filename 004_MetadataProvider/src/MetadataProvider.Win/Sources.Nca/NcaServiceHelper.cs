@@ -12,8 +12,6 @@ using Nokia.MetadataProvider.Notifications;
 using Nokia.MetadataProvider.Utilities.Logging;
 using Nokia.MetadataProvider.Utilities;
 using Nokia.MetadataProvider.Metadata;
-using Windows.ApplicationModel.Resources.Core;
-using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace Nokia.MetadataProvider.Sources.Nca
 {
@@ -400,7 +398,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
                     serviceDevice.UUID = peerUUID;
                     serviceDevice.PrivateIp = peerPrivateIp;
-                    serviceDevice.Status = peerStatus ? NcaPeerMetadataStatus.NcaPeerMetadataStatusOn : NcaPeerMetadataStatus.NcaPeerMetadataStatusOff;
+                    serviceDevice.Status = peerStatus ? NcaPeerMetadataStatus.ON : NcaPeerMetadataStatus.OFF;
                     serviceDevice.FriendlyName = peerFriendlyName;
                     serviceDevice.Hostname = peerHostName;
                     serviceDevice.Meta.PairingStatus = peerMeta;
@@ -486,7 +484,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
                         serviceDevice.UUID = peerUUID;
                         serviceDevice.PrivateIp = peerPrivateIp;
-                        serviceDevice.Status = peerStatus ? NcaPeerMetadataStatus.NcaPeerMetadataStatusOn : NcaPeerMetadataStatus.NcaPeerMetadataStatusOff;
+                        serviceDevice.Status = peerStatus ? NcaPeerMetadataStatus.ON : NcaPeerMetadataStatus.OFF;
                         serviceDevice.FriendlyName = peerFriendlyName;
                         serviceDevice.Hostname = peerHostName;
                         serviceDevice.Meta.PairingStatus = peerMeta;
@@ -590,7 +588,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                 {
                     case TypeDevicesDevice:
                         NotifyUser("Device notification received: " + notificationContent, true);
-                        DeviceNotificationHandler(notificationContent);
+                        DeviceNotificationHandler(notification);
                         break;
                     case TypeMediaPictures:
                         NotifyUser("Media notification received: " + notificationContent, true);
@@ -738,7 +736,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
             }
             else if (notification is NcaVideoNotificationMediaRich) 
             { 
-                NcaNotificationMediaRich videoNotification = notification as NcaNotificationMediaRich;
+                NcaVideoNotificationMediaRich videoNotification = notification as NcaVideoNotificationMediaRich;
                 if (videoNotification.Meta != null && (videoNotification.Meta.Width == 0 || videoNotification.Meta.Height == 0)) 
                     return false;
             }

@@ -1,13 +1,7 @@
-using Facebook;
 using Microsoft.Live;
-using Nokia.Instrumentation;
 using Nokia.MetadataProvider.Utilities.Logging;
-using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.ApplicationModel;
 using Windows.Data.Json;
-using Windows.Devices.Geolocation;
 using Windows.Foundation;
-using Windows.UI.Xaml;
 
 namespace Nokia.MetadataProvider.Sources.SkyDrive
 {

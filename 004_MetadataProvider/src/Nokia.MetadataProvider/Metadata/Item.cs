@@ -20,6 +20,24 @@ namespace Nokia.MetadataProvider.Metadata
         }
 
         /// <summary>
+        /// Gets the checksum that identifies the item on its source.
+        /// </summary>
+        public string Checksum
+        {
+            get;
+            internal set;
+        }
+
+        /// <summary>
+        /// Gets the description.
+        /// </summary>
+        public string Description
+        {
+            get;
+            internal set;
+        }
+
+        /// <summary>
         /// Gets the camera manufacturer.
         /// </summary>
         /// <value>

@@ -1,6 +1,7 @@
 namespace Nokia.MetadataProvider.Extensions
 {
     using System;
+    using System.ComponentModel;
     using System.Reflection;
     using Nokia.MetadataProvider.Common;
 

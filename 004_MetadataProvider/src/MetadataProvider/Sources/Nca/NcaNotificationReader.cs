@@ -3,8 +3,6 @@ using Windows.Data.Json;
 
 namespace Nokia.MetadataProvider.Sources.Nca
 {
-	internal delegate void NotificationHandler(string jsonContent, string uuid);
-
 	internal class NcaNotificationReader : NcaChunkedHttpReader, INcaNotificationReader
 	{
 

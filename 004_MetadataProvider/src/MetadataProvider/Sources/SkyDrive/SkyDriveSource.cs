@@ -7,11 +7,39 @@ using System.Net.Http;
 using System.Globalization;
 using Microsoft.Live;
 using System.Threading;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Nokia.MetadataProvider.Sources.SkyDrive
 {
     internal partial class SkyDriveSource : MetadataSourceBase
     {
+        /// <summary>
+        /// Pixels in a megapixel.
+        /// </summary>
+        private const double MegapixelCount = 1000000;
+
+        /// <summary>
+        /// The access behavior's queue: the mappers' GETs go through it.
+        /// </summary>
+        private SkyDriveAccessQueue _client
+        {
+            get { return ((SkyDriveAccessBehavior)_accessBehavior).Queue; }
+        }
+
+        private static Resolution CreateResolution(int width, int height)
+        {
+            return new Resolution { Width = (uint)Math.Max(width, 0), Height = (uint)Math.Max(height, 0) };
+        }
+
+        /// <summary>
+        /// A checksum of the item's destination path (album, month and year, name): the hex MD5 of its text.
+        /// </summary>
+        private static string MakeChecksum(string destination)
+        {
+            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(destination)));
+        }
+
         #region Make Metadata Items From Source Data
 
         private Album MakeSkyDriveAlbum(dynamic albumData)
@@ -47,25 +75,26 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
 
         private async Task<Item> MakeSkyDriveItem(dynamic pictureData)
         {
-            dynamic album = await _client.GetAsync(Convert.ToString(pictureData["album"]["id"]) + "/", CancellationToken.None);
+            dynamic album = (await _client.GetAsync(Convert.ToString(pictureData["album"]["id"]) + "/", CancellationToken.None)).Result;
             DateTime created = DateTime.Parse(Convert.ToString(pictureData["created_time"]));
             string destination = String.Concat('/', Convert.ToString(album["name"]), '/', created.Date.Month.ToString(CultureInfo.InvariantCulture), ' ', created.Date.Year.ToString(CultureInfo.InvariantCulture), '/', Convert.ToString(pictureData["name"]));
             DateTime updated = DateTime.Parse(Convert.ToString(pictureData["updated_time"]));
-            Item item = new Item(this)
+            Item item = new Item()
             {
-                AlbumID =  pictureData["parent_id"] == null ? null : Convert.ToString(pictureData["parent_id"]),
-                Resolution = CreateResolution(Convert.ToInt32(pictureData["width"]), Convert.ToInt32(pictureData["height"])),
+                ParentId =  pictureData["parent_id"] == null ? null : Convert.ToString(pictureData["parent_id"]),
+                Width = (uint)Convert.ToInt32(pictureData["width"]),
+                Height = (uint)Convert.ToInt32(pictureData["height"]),
                 Checksum = MakeChecksum(destination),
                 Created = created,
                 Description = pictureData["description"] != null ? Convert.ToString(pictureData["description"]) : "",
                 ID = Convert.ToString(pictureData["id"]),
                 LastModified = updated,
                 Path = Convert.ToString(pictureData["source"]),
-                Size = ((Convert.ToInt64(pictureData["height"]) * Convert.ToInt64(pictureData["width"])) > 4)?(Convert.ToInt64((double)Convert.ToInt64(pictureData["height"]) * MegapixelCount)):0,
+                FileSize = (ulong)(((Convert.ToInt64(pictureData["height"]) * Convert.ToInt64(pictureData["width"])) > 4)?(Convert.ToInt64((double)Convert.ToInt64(pictureData["height"]) * MegapixelCount)):0),
                 Source = SourceType.SkyDrive,
                 SourceID = ID,
                 SourceName = SkyDriveSourceName,
-                Thumbnail = Convert.ToString(pictureData["thumbnails"]["data"][0]["source"]),
+                SmallThumbnailPath = Convert.ToString(pictureData["thumbnails"]["data"][0]["source"]),
                 Title = Convert.ToString(pictureData["name"]),
             };
             return item;
@@ -74,7 +103,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         private async Task<Video> MakeSkyDriveVideo(dynamic videoData)
         {
             dynamic uid = Convert.ToString(videoData["to"]["data"][0]["id"]);
-            dynamic album = await _client.GetAsync(Convert.ToString(uid) + "/albums" , CancellationToken.None);
+            dynamic album = (await _client.GetAsync(Convert.ToString(uid) + "/albums" , CancellationToken.None)).Result;
             DateTime created = DateTime.Parse(Convert.ToString(videoData["created_time"]));
             string destination = String.Concat('/', Convert.ToString(album["name"]), '/', created.Date.Month.ToString(CultureInfo.InvariantCulture), ' ', created.Date.Year.ToString(CultureInfo.InvariantCulture), '/', Convert.ToString(videoData["name"]));
             DateTime updated = DateTime.Parse(Convert.ToString(videoData["updated_time"]));
@@ -86,7 +115,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                     resolution = CreateResolution(Convert.ToInt32(i["width"]), Convert.ToInt32(i["height"]));
                 }
             }
-            Video video = new Video(this)
+            Video video = new Video()
             {
                 Checksum = MakeChecksum(destination),
                 Created = created,
@@ -96,9 +125,10 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                 Source = SourceType.SkyDrive,
                 SourceID = ID,
                 SourceName = SkyDriveSourceName,
-                Thumbnail = Convert.ToString(videoData["picture"]),
+                SmallThumbnailPath = Convert.ToString(videoData["picture"]),
                 Title = Convert.ToString(videoData["name"]),
-                Resolution = resolution,
+                Width = resolution.Width,
+                Height = resolution.Height,
             };
             return video;
 

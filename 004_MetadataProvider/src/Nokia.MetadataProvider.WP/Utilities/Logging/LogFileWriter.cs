@@ -5,7 +5,6 @@ using Windows.Storage;
 using Windows.Foundation;
 using System.Text;
 using Windows.System.Threading;
-using Windows.Foundation.Metadata;
 
 namespace Nokia.MetadataProvider.Utilities.Logging
 {
@@ -24,7 +23,7 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                     if (0 == Interlocked.Read(ref _isBusyWritingQueuedLogEntries))
                     {
                         Interlocked.Exchange(ref _isBusyWritingQueuedLogEntries, 1);
-                        ThreadPool.RunAsync(action =>
+                        Windows.System.Threading.ThreadPool.RunAsync(action =>
                         {
                             _stringBuilder.Clear();
                             string item;

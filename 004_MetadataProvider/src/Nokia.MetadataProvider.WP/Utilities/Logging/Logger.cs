@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Runtime.Serialization;
-using Windows.ApplicationModel;
 using Windows.Foundation;
-using Windows.Foundation.Diagnostics;
 
 namespace Nokia.MetadataProvider.Utilities.Logging
 {

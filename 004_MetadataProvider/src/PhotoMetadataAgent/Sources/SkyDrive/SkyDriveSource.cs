@@ -1,10 +1,6 @@
 using Microsoft.Live;
-using Microsoft.Live.Operations;
-using Nokia.MetadataProvider.Caching;
 using Nokia.MetadataProvider.Common;
 using Nokia.MetadataProvider.Metadata;
-using Nokia.MetadataProvider.Sources.Login;
-using Nokia.MetadataProvider.WebContracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -74,6 +70,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             this._accessBehavior.GetChildFilesChanged += _accessBehavior_GetChildFilesChanged;
         }
 
+#if PHOTO_METADATA_AGENT // another app's versions (an account and breadcrumb model that exists nowhere): the evdedor and Entity parts implement these members
         protected async override Task<Album> GetRootAlbumInternal()
         {
             this.EnsureLoggedIn();
@@ -258,5 +255,6 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         }
 
         #endregion
+#endif
     }
 }

@@ -14,7 +14,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
     {
         #region Availability
 
-        async override public Task<bool> Login()
+        async override public Task<bool> InitializeAsync()
         {
             IsAvailable = await _accessBehavior.InitializeAsync();
             if (IsAvailable == true)
@@ -25,7 +25,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             return IsAvailable;
         }
 
-        async override public Task<bool> LoginUI()
+        async override protected Task<bool> LoginUIAsync()
         {
             IsAvailable = await _accessBehavior.LoginUIAsync();
             if (IsAvailable == true)
@@ -36,14 +36,14 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             return IsAvailable;
         }
 
-        async override public Task<bool> Logout()
+        async override public Task<bool> LogoutAsync()
         {
             IsAvailable = false;
             return await Task.Run(() => _accessBehavior.Logout());
 
         }
 
-        async override public Task<bool> LoginUIAsNewUser()
+        async public Task<bool> LoginUIAsNewUser()
         {
             if (await _accessBehavior.LoginUIAsync() == true)
             {
@@ -61,7 +61,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
 
         #region Albums
 
-        async override public Task<int> GetTotalAlbumsCount()
+        async override public Task<int> GetFilesCount()
         {
             _totalFilesCount = await _accessBehavior.GetFilesCount();
             return _totalFilesCount;
@@ -70,6 +70,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         #endregion
 
         #region Media
+#if LOOK_AHEAD_MODEL // needs a look-ahead model that exists nowhere: GetChildrenInternal stands beside MakeSkyDriveMediaAsync
 
         async override public Task<IEnumerable<Task<Media>>> GetMediaFromAlbumAsync(Album album,
                                                                                   bool newestFirst,
@@ -124,6 +125,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             await enumerator.Initialize(album);
             return enumerator;
         }
+#endif
 
         #endregion
     }

@@ -1,8 +1,6 @@
 namespace Nokia.MetadataProvider.Sources.Nca {
     using libnca;
 
-    using Windows.Networking.Sockets;
-    using Windows.Storage.Streams;
 
     internal class NcaChunkedHttpReader {
         private enum ChunkedReaderState {

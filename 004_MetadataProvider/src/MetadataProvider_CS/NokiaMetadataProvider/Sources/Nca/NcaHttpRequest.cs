@@ -5,7 +5,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
     using System.Linq;
     using System.Net;
 
-    using Nokia.MetadataProvider.Utilities.Extensions;
+    using Nokia.MetadataProvider.Extensions;
     using Nokia.MetadataProvider.Utilities.Logging;
 
     internal class NcaHttpRequest {

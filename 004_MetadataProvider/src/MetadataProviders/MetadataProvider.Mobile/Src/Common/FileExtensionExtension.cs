@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace Nokia.MetadataProvider.Common
 {
     internal enum FileExtension

@@ -1,20 +1,13 @@
 using System;
 using System.Diagnostics.Contracts;
-using Windows.Networking.Proximity;
 using System.Collections.Generic;
 using Nokia.MetadataProvider.Common;
 
-using Nokia.MetadataProvider.Utilities.Notifications;
-using Nokia.MetadataProvider.Utilities.Network;
 using Nokia.MetadataProvider.Utilities.Logging;
 using Nokia.MetadataProvider.Notifications;
-using Windows.Security.Cryptography;
-using Windows.Security.Cryptography.Core;
 using System.Threading.Tasks;
 namespace Nokia.MetadataProvider.Sources.Nca
 {
-    using global::Service.Nca;
-
     internal interface INcaServiceHelper
     {
         string NcaUserName { get; }

@@ -1,5 +1,4 @@
 using Nokia.MetadataProvider.Metadata;
-using Nokia.MetadataProvider.Sources.SkyDrive.Model;
 using System;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,7 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
     using System.Collections.Generic;
     using Windows.Storage.FileProperties;
     using Nokia.MetadataProvider.Sources.Local.Wrappers.Interfaces;
-    using Nokia.MetadataProvider.Common.Extensions;
+    using Nokia.MetadataProvider.Extensions;
     using Nokia.MetadataProvider.Common;
 
     /// <summary>

@@ -4,16 +4,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Nokia.MetadataProvider.Attributes;
 using Nokia.MetadataProvider.Common;
 using Nokia.MetadataProvider.Metadata;
 using Nokia.MetadataProvider.Utilities;
 using Nokia.MetadataProvider.Utilities.Logging;
-using Nokia.MetadataProvider.Common.ExtensionMethods;
-using Nokia.MetadataProvider.Network;
-using Nokia.MetadataProvider.Utilities.Network;
-using Nokia.MetadataProvider.Sources.VisualObserver;
-using Nokia.MetadataProvider.YouTube;
 
 namespace Nokia.MetadataProvider.Sources.SkyDrive
 {
@@ -90,7 +84,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
 
         private async Task<Media> OnGetMediaMetadata(object item)
         {
-            Media media = await _accessBehavior.ConvertItemToMedia(item);
+            Media media = await MakeSkyDriveMediaAsync(item);
             return media;
         }
 
@@ -99,7 +93,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             return _accessBehavior.Logout();
         }
 
-        public override async Task<Album> GetCameraRollAlbum()
+        protected override async Task<Album> GetCameraRollInternal()
         {
             try
             {
@@ -115,7 +109,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             }
         }
 
-        public override async Task<Album> GetRootAlbum()
+        protected override async Task<Album> GetRootAlbumInternal()
         {
             IDictionary<string, object> result = await _accessBehavior.GetAlbumMetadata(SkyDriveRootPath);
 
@@ -124,7 +118,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             return album;
         }
 
-        public override async Task<List<Album>> GetRootAlbums()
+        protected override async Task<List<Album>> GetRootAlbumsInternal()
         {
             try
             {

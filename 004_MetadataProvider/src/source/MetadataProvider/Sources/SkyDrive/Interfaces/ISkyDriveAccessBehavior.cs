@@ -57,6 +57,10 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         Task<object> GetChildrenMetadata(Album album, bool newestFirst, bool onlyAlbums, int startOffset, int itemCount, int chunksize, CancellationToken cancel);
         Task<object> GetPeopleTagsMetadata(string itemID);
 
+        Task<object> GetMetadataWithStreams(string url);
+
+        Task<object> GetVideoInformation(string id);
+
         Task<string> GetFreshUrl(string itemId,FileType filetype);
     }
 }
