@@ -49,7 +49,7 @@ namespace Backend.Tests
             jpeg.AddRange(payload);
         }
 
-        private static byte[] Concat(byte[] a, byte[] b)
+        internal static byte[] Concat(byte[] a, byte[] b)
         {
             var all = new byte[a.Length + b.Length];
             a.CopyTo(all, 0);

@@ -14,11 +14,12 @@ namespace Nokia.MetadataProvider.Common
     /// <typeparam name="TIntermediate">The type of the intermediary between TInput and TResult</typeparam>
     internal class AsyncBatchEnumerator<TInput, TResult, TIntermediate> : IAsyncEnumerator<TInput, TResult>
     {
-        private int _currentItemCount;
         private TInput _input;
         private IEnumerator<TIntermediate> _intermediateEnumerator;
         private bool _isDisposed;
         private int _batchEnd;
+        private bool _batchFull;
+        private bool _batchExhausted;
         
         #region IAsyncEnumerator Members
         /// <summary>
@@ -69,7 +70,6 @@ namespace Nokia.MetadataProvider.Common
         public AsyncBatchEnumerator(int batchSize)
         {
             BatchSize = Math.Max(batchSize, 0);
-            _currentItemCount = 0;
             _batchEnd = 0;
         }
 
@@ -102,7 +102,6 @@ namespace Nokia.MetadataProvider.Common
             if(moreItemsExist)
             {
                 var intermediate = _intermediateEnumerator.Current;
-                _currentItemCount++;
 
                 if(CurrentAsyncGetter != null)
                     return await CurrentAsyncGetter(intermediate);
@@ -156,7 +155,8 @@ namespace Nokia.MetadataProvider.Common
 
             if(! result)
             {
-                result = _currentItemCount == _batchEnd;
+                _batchExhausted = true;
+                result = _batchFull;
             }
 
             return result;
@@ -183,7 +183,7 @@ namespace Nokia.MetadataProvider.Common
 
         private async Task<bool> EnsureMoreItemsExist()
         {
-            if(_currentItemCount == _batchEnd)
+            if(_batchExhausted)
             {
                 await InitializeNextBatch();
 
@@ -195,15 +195,17 @@ namespace Nokia.MetadataProvider.Common
 
         private async Task InitializeNextBatch()
         {
-            if(_currentItemCount >= _batchEnd)
-            {   
-                if(BatchInitializer == null)
-                    throw new InvalidOperationException("There is no initializer set.");
+            if(BatchInitializer == null)
+                throw new InvalidOperationException("There is no initializer set.");
 
-                _batchEnd += BatchSize;
-                var results = await BatchInitializer(_input, _currentItemCount, _batchEnd - 1);
-                _intermediateEnumerator = results == null ? null : results.GetEnumerator();
-            }
+            // A batch may hold more than BatchSize items (a source may merge pages): the next one starts after the
+            // requested range, and is loaded once this one is used up.
+            var results = await BatchInitializer(_input, _batchEnd, _batchEnd + BatchSize - 1);
+            _batchEnd += BatchSize;
+            var items = results == null ? null : results.ToList();
+            _batchFull = items != null && items.Count >= BatchSize;
+            _batchExhausted = false;
+            _intermediateEnumerator = items == null ? null : items.GetEnumerator();
         }
     }
 }

@@ -186,7 +186,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     {
                         if (videoItem.IsDir)
                         {
-                            dbItem = dirList.Items.Where(x => x.Name == videoItem.Name && x.Path == videoItem.Path);
+                            dbItem = dirList.Items.Where(x => x.Name == videoItem.Name && x.Path == GetProxyAlbumPath(videoItem.Path));
                             if (dbItem.Any())
                             {
                                 continue;
