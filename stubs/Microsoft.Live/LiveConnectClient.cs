@@ -137,6 +137,12 @@ namespace Microsoft.Live
             return true;
         }
 
+        public override bool TryGetIndex(GetIndexBinder binder, object[] indexes, out object result)
+        {
+            result = this[(string)indexes[0]];
+            return true;
+        }
+
         public object this[string key]
         {
             get

@@ -1,4 +1,4 @@
-// Part of the libnca stand-in (see NCAServer.cs): reads the dimensions (and a video's duration) that a media file's
+// Part of the libnca stand-in (see NCAServer.cs), shared with the online services stand-in: reads the dimensions (and a video's duration) that a media file's
 // header holds: JPEG (its start of frame), PNG, GIF, and MP4/MOV/3GP (the movie and track headers).
 using System;
 using System.IO;

@@ -6,7 +6,7 @@ namespace Backend.Tests
     /// <summary>Builds small JPEGs: SOI, APP0 JFIF, APP1 Exif with an orientation tag, [APP1 XMP], SOF0, scan bytes, EOI.</summary>
     internal static class TestJpeg
     {
-        public static byte[] Build(ushort orientation = 1, bool xmp = false, int scanBytes = 16, ushort? flash = null)
+        public static byte[] Build(ushort orientation = 1, bool xmp = false, int scanBytes = 16, ushort? flash = null, int width = 1, int height = 1)
         {
             var jpeg = new List<byte> { 0xFF, 0xD8 };
             Segment(jpeg, 0xE0, Concat(Encoding.ASCII.GetBytes("JFIF\0"), new byte[] { 1, 1, 0, 0, 1, 0, 1, 0, 0 }));
@@ -30,7 +30,7 @@ namespace Backend.Tests
             {
                 Segment(jpeg, 0xE1, Encoding.ASCII.GetBytes("http://ns.adobe.com/xap/1.0/\0<x:xmpmeta/>"));
             }
-            Segment(jpeg, 0xC0, new byte[] { 8, 0, 1, 0, 1, 1, 1, 0x11, 0 });
+            Segment(jpeg, 0xC0, new byte[] { 8, (byte)(height >> 8), (byte)height, (byte)(width >> 8), (byte)width, 1, 1, 0x11, 0 });
             for (int i = 0; i < scanBytes; i++)
             {
                 jpeg.Add((byte)(i * 7 + 1));

@@ -144,9 +144,18 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                 return false;
             }
             Queue = new SkyDriveAccessQueue(new LiveConnectClient(result.Session));
-            dynamic me = await GetAlbumMetadata("me");
-            CurrentAccountName = me.name;
-            return true;
+            try
+            {
+                dynamic me = await GetAlbumMetadata("me");
+                CurrentAccountName = me.name;
+                return true;
+            }
+            catch (LiveConnectException)
+            {
+                // the session is no longer valid: forget it, so that the next sign-in asks again
+                Logout();
+                return false;
+            }
         }
     }
 }

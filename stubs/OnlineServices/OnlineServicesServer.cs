@@ -1,0 +1,172 @@
+// A local stand-in for the online services that the metadata sources call (OneDrive/Live, and the others as they
+// join): one HTTP server on 127.0.0.1 serving a folder, whose sub-folders are albums and whose photos and videos are
+// the files in them. It issues tokens at sign-in and refuses requests that carry none of its tokens.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+
+namespace OnlineServices
+{
+    public sealed class OnlineServicesServer : IDisposable
+    {
+        private static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".gif" };
+        private static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".mov", ".3gp", ".wmv", ".avi" };
+
+        private readonly HttpListener listener = new HttpListener();
+        private readonly ConcurrentDictionary<string, bool> tokens = new ConcurrentDictionary<string, bool>();
+        private readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
+        private readonly LiveService live;
+
+        /// <summary>Serves the folder on the port (0: a free one).</summary>
+        public OnlineServicesServer(string folder, int port = 0)
+        {
+            Folder = Path.GetFullPath(folder);
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            BaseUrl = "http://127.0.0.1:" + port;
+            listener.Prefixes.Add(BaseUrl + "/");
+            live = new LiveService(this);
+        }
+
+        public string BaseUrl { get; }
+
+        internal string Folder { get; }
+
+        /// <summary>The paths and queries requested so far, oldest first.</summary>
+        public IReadOnlyCollection<string> Requests => requests;
+
+        public void Start()
+        {
+            listener.Start();
+            Task.Run(Serve);
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        internal string IssueToken()
+        {
+            string token = Guid.NewGuid().ToString("N");
+            tokens[token] = true;
+            return token;
+        }
+
+        /// <summary>Whether the request carries a token this server issued (a bearer header or an access_token).</summary>
+        internal bool IsAuthorized(HttpListenerRequest request)
+        {
+            string header = request.Headers["Authorization"];
+            string token = header != null && header.StartsWith("Bearer ") ? header.Substring(7) : request.QueryString["access_token"];
+            return token != null && tokens.ContainsKey(token);
+        }
+
+        internal static bool IsImage(string file)
+        {
+            return ImageExtensions.Contains(Path.GetExtension(file).ToLowerInvariant());
+        }
+
+        internal static bool IsVideo(string file)
+        {
+            return VideoExtensions.Contains(Path.GetExtension(file).ToLowerInvariant());
+        }
+
+        /// <summary>The folder's sub-folders, then its photos and videos.</summary>
+        internal static IEnumerable<string> Children(string folder)
+        {
+            return Directory.GetDirectories(folder).OrderBy(d => d, StringComparer.Ordinal)
+                .Concat(Directory.GetFiles(folder).Where(f => IsImage(f) || IsVideo(f)).OrderBy(f => f, StringComparer.Ordinal));
+        }
+
+        /// <summary>Width, height and duration (seconds) that the media file's header holds; 0 where it holds none.</summary>
+        internal static (int Width, int Height, int Seconds) MediaInfo(string file)
+        {
+            var meta = new JsonObject();
+            using (FileStream stream = File.OpenRead(file))
+            {
+                libnca.MediaHeader.Read(stream, meta);
+            }
+            TimeSpan duration;
+            return ((int)((uint?)meta["width"] ?? 0), (int)((uint?)meta["height"] ?? 0),
+                TimeSpan.TryParse((string)meta["duration"], out duration) ? (int)duration.TotalSeconds : 0);
+        }
+
+        internal static void Reply(HttpListenerResponse response, int status, string body, string contentType = "application/json")
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(body);
+            response.StatusCode = status;
+            response.ContentType = contentType;
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        internal static void Redirect(HttpListenerResponse response, string location)
+        {
+            response.StatusCode = 302;
+            response.RedirectLocation = location;
+            response.Close();
+        }
+
+        internal static void ReplyFile(HttpListenerResponse response, string file)
+        {
+            byte[] bytes = File.ReadAllBytes(file);
+            response.StatusCode = 200;
+            response.ContentLength64 = bytes.Length;
+            response.OutputStream.Write(bytes, 0, bytes.Length);
+            response.Close();
+        }
+
+        private async Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                _ = Task.Run(() => Handle(context));
+            }
+        }
+
+        private void Handle(HttpListenerContext context)
+        {
+            requests.Enqueue(context.Request.Url.PathAndQuery);
+            try
+            {
+                if (!live.Handle(context))
+                {
+                    Reply(context.Response, 404, "{\"error\":\"not found\"}");
+                }
+            }
+            catch (Exception e)
+            {
+                try
+                {
+                    Reply(context.Response, 500, new JsonObject { ["error"] = e.Message }.ToJsonString());
+                }
+                catch (Exception)
+                {
+                    // the client has gone
+                }
+            }
+        }
+    }
+}

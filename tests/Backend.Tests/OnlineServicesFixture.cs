@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using OnlineServices;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// The online services stand-in, started once on a free port for the tests of the online sources, serving a
+    /// temporary folder: two albums (Camera Roll: two photos and a video; Holiday: a photo).
+    /// </summary>
+    public sealed class OnlineServicesFixture : IDisposable
+    {
+        public OnlineServicesFixture()
+        {
+            Folder = Directory.CreateTempSubdirectory().FullName;
+            Directory.CreateDirectory(Path.Combine(Folder, "Camera Roll"));
+            Directory.CreateDirectory(Path.Combine(Folder, "Holiday"));
+            WriteFile("Camera Roll/WP_001.jpg", TestJpeg.Build(width: 640, height: 480), new DateTime(2014, 5, 3, 10, 0, 0, DateTimeKind.Utc));
+            WriteFile("Camera Roll/WP_002.jpg", TestJpeg.Build(width: 480, height: 640), new DateTime(2014, 5, 3, 11, 0, 0, DateTimeKind.Utc));
+            WriteFile("Camera Roll/WP_003.mp4", TestMp4.Build(seconds: 5, width: 320, height: 240), new DateTime(2014, 5, 3, 12, 0, 0, DateTimeKind.Utc));
+            WriteFile("Holiday/Beach.jpg", TestJpeg.Build(width: 800, height: 600), new DateTime(2014, 7, 1, 9, 0, 0, DateTimeKind.Utc));
+
+            Server = new OnlineServicesServer(Folder);
+            Server.Start();
+            Environment.SetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL", Server.BaseUrl);
+        }
+
+        public string Folder { get; }
+
+        public OnlineServicesServer Server { get; }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL", null);
+            Server.Dispose();
+            Directory.Delete(Folder, true);
+        }
+
+        private void WriteFile(string name, byte[] content, DateTime written)
+        {
+            string path = Path.Combine(Folder, name);
+            File.WriteAllBytes(path, content);
+            File.SetLastWriteTimeUtc(path, written);
+        }
+    }
+
+    [CollectionDefinition("OnlineServices")]
+    public sealed class OnlineServicesCollection : ICollectionFixture<OnlineServicesFixture>
+    {
+    }
+}
