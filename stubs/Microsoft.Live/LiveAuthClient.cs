@@ -1,6 +1,6 @@
 // Replacement of the Live SDK's sign-in (Microsoft.Live: LiveAuthClient, LiveLoginResult, LiveConnectSession):
 // a plain stand-in that signs in with OAuth 2.0's implicit grant through WebAuthenticationBroker (the authorize page
-// of https://login.live.com, or of $METADATAPROVIDER_SERVICES_URL) and remembers the session in the app's local folder.
+// of https://login.live.com) and remembers the session in the app's local folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +66,7 @@ namespace Microsoft.Live
             {
                 return remembered;
             }
-            var start = new Uri(LiveConnectClient.ServiceUrl(AuthorizeUrl) + "?client_id=" + ClientId + "&response_type=token"
+            var start = new Uri(AuthorizeUrl + "?client_id=" + ClientId + "&response_type=token"
                 + "&scope=" + Uri.EscapeDataString(string.Join(" ", scopes)) + "&redirect_uri=" + Uri.EscapeDataString(RedirectUrl));
             WebAuthenticationResult result = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, start, new Uri(RedirectUrl));
             string token = result.ResponseStatus == WebAuthenticationStatus.Success ? FragmentValue(result.ResponseData, "access_token") : null;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.Json.Nodes;
 
 namespace OnlineServices
@@ -143,13 +142,7 @@ namespace OnlineServices
 
         private string IdOf(string path)
         {
-            string relative = Path.GetRelativePath(server.Folder, path).Replace(Path.DirectorySeparatorChar, '/');
-            if (relative == ".")
-            {
-                return RootId;
-            }
-            string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(relative)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return (Directory.Exists(path) ? "folder." : "file.") + encoded;
+            return path == server.Folder ? RootId : (Directory.Exists(path) ? "folder." : "file.") + server.KeyOf(path);
         }
 
         /// <summary>The file or folder with that id, or null.</summary>
@@ -160,21 +153,7 @@ namespace OnlineServices
                 return server.Folder;
             }
             int dot = id.IndexOf('.');
-            if (dot < 0)
-            {
-                return null;
-            }
-            string encoded = id.Substring(dot + 1).Replace('-', '+').Replace('_', '/');
-            try
-            {
-                string relative = Encoding.UTF8.GetString(Convert.FromBase64String(encoded.PadRight((encoded.Length + 3) / 4 * 4, '=')));
-                string path = Path.GetFullPath(Path.Combine(server.Folder, relative));
-                return path.StartsWith(server.Folder) && (File.Exists(path) || Directory.Exists(path)) ? path : null;
-            }
-            catch (FormatException)
-            {
-                return null;
-            }
+            return dot < 0 ? null : server.PathOf(id.Substring(dot + 1));
         }
 
         private static string Time(DateTime utc)

@@ -22,7 +22,9 @@ namespace OnlineServices
         private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, bool> tokens = new ConcurrentDictionary<string, bool>();
         private readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
+        private readonly ConcurrentDictionary<string, string> apps = new ConcurrentDictionary<string, string>();
         private readonly LiveService live;
+        private readonly FlickrService flickr;
 
         /// <summary>Serves the folder on the port (0: a free one).</summary>
         public OnlineServicesServer(string folder, int port = 0)
@@ -38,6 +40,7 @@ namespace OnlineServices
             BaseUrl = "http://127.0.0.1:" + port;
             listener.Prefixes.Add(BaseUrl + "/");
             live = new LiveService(this);
+            flickr = new FlickrService(this);
         }
 
         public string BaseUrl { get; }
@@ -56,6 +59,42 @@ namespace OnlineServices
         public void Dispose()
         {
             listener.Close();
+        }
+
+        /// <summary>Registers an app (OAuth consumer): its key and the secret it signs with.</summary>
+        public void RegisterApp(string key, string secret)
+        {
+            apps[key] = secret;
+        }
+
+        /// <summary>The registered app's secret, or null.</summary>
+        internal string AppSecret(string key)
+        {
+            string secret;
+            return key != null && apps.TryGetValue(key, out secret) ? secret : null;
+        }
+
+        /// <summary>The served file or folder's key: its relative path, base64url-encoded ("" for the folder itself).</summary>
+        internal string KeyOf(string path)
+        {
+            string relative = Path.GetRelativePath(Folder, path).Replace(Path.DirectorySeparatorChar, '/');
+            return relative == "." ? string.Empty : Convert.ToBase64String(Encoding.UTF8.GetBytes(relative)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
+
+        /// <summary>The served file or folder with that key, or null.</summary>
+        internal string PathOf(string key)
+        {
+            try
+            {
+                string encoded = key.Replace('-', '+').Replace('_', '/');
+                string relative = Encoding.UTF8.GetString(Convert.FromBase64String(encoded.PadRight((encoded.Length + 3) / 4 * 4, '=')));
+                string path = Path.GetFullPath(Path.Combine(Folder, relative));
+                return path.StartsWith(Folder) && (File.Exists(path) || Directory.Exists(path)) ? path : null;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
         }
 
         internal string IssueToken()
@@ -151,7 +190,7 @@ namespace OnlineServices
             requests.Enqueue(context.Request.Url.PathAndQuery);
             try
             {
-                if (!live.Handle(context))
+                if (!live.Handle(context) && !flickr.Handle(context))
                 {
                     Reply(context.Response, 404, "{\"error\":\"not found\"}");
                 }

@@ -1,5 +1,6 @@
 // Stand-in for Windows.Security.Authentication.Web.WebAuthenticationBroker, a sign-in UI: with no UI, it follows
-// the sign-in page's redirects until the callback URI and returns that URL as the response data.
+// the sign-in page's redirects until the callback URI and returns that URL as the response data. Its requests go to
+// $METADATAPROVIDER_SERVICES_URL instead of the page's own scheme, host and port where that is set.
 using global::System;
 using global::System.Net;
 using global::System.Net.Http;
@@ -39,6 +40,18 @@ namespace Windows.Security.Authentication.Web
     {
         private const int MaxRedirects = 10;
 
+        private static Uri ServicesUri(Uri uri)
+        {
+            string services = Environment.GetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL");
+            return string.IsNullOrEmpty(services) ? uri : new Uri(services.TrimEnd('/') + uri.PathAndQuery);
+        }
+
+        /// <summary>The app's own callback URI (in WinRT, ms-app://{package SID}/).</summary>
+        public static Uri GetCurrentApplicationCallbackUri()
+        {
+            return new Uri("ms-app://backend/");
+        }
+
         public static async Task<WebAuthenticationResult> AuthenticateAsync(WebAuthenticationOptions options, Uri requestUri, Uri callbackUri)
         {
             using (var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
@@ -50,13 +63,13 @@ namespace Windows.Security.Authentication.Web
                     {
                         return new WebAuthenticationResult(WebAuthenticationStatus.Success, uri.AbsoluteUri, 0);
                     }
-                    using (HttpResponseMessage response = await http.GetAsync(uri))
+                    using (HttpResponseMessage response = await http.GetAsync(ServicesUri(uri)))
                     {
                         if (response.Headers.Location == null)
                         {
                             return new WebAuthenticationResult(WebAuthenticationStatus.ErrorHttp, null, (uint)response.StatusCode);
                         }
-                        uri = new Uri(uri, response.Headers.Location);
+                        uri = new Uri(ServicesUri(uri), response.Headers.Location);
                     }
                 }
                 return new WebAuthenticationResult(WebAuthenticationStatus.UserCancel, null, 0);

@@ -50,9 +50,9 @@ namespace Backend.Tests
             IMetadataSource source = await SignedIn();
 
             Album root = await source.GetRootAlbum();
-            Assert.Equal(("SkyDrive", 2, SourceType.SkyDrive), (root.Title, root.Count, root.Source));
+            Assert.Equal(("SkyDrive", 4, SourceType.SkyDrive), (root.Title, root.Count, root.Source));
             List<Album> albums = await source.GetRootAlbums();
-            Assert.Equal(new[] { "Camera Roll", "Holiday" }, albums.Select(a => a.Title));
+            Assert.Equal(new[] { "Camera Roll", "Holiday", "Paris" }, albums.Select(a => a.Title));
             Album cameraRoll = await source.GetCameraRoll();
             Assert.Equal(("Camera Roll", 3, root.ID), (cameraRoll.Title, cameraRoll.Count, cameraRoll.ParentId));
         }
@@ -82,7 +82,7 @@ namespace Backend.Tests
             List<Media> secondPage = await cameraRoll.GetChildren(false, false, startOffset: 2, itemCount: 2);
             Assert.Equal(new[] { "WP_003.mp4" }, secondPage.Select(c => c.Title));
             List<Media> onlyAlbums = await (await source.GetRootAlbum()).GetChildren(false, true);
-            Assert.Equal(new[] { "Camera Roll", "Holiday" }, onlyAlbums.Select(c => c.Title));
+            Assert.Equal(new[] { "Camera Roll", "Holiday", "Trips" }, onlyAlbums.Select(c => c.Title).OrderBy(t => t));
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace Backend.Tests
         {
             IMetadataSource source = await SignedIn();
 
-            Assert.Equal(2, await source.GetFilesCount());
+            Assert.Equal(4, await source.GetFilesCount());
         }
 
         [Fact]

@@ -24,6 +24,21 @@ namespace Nokia.MetadataProvider.Common
             return result;
         }
 
+        /// <summary>
+        /// Parses a time given as Unix seconds, into local time; DateTime.MinValue if it isn't one.
+        /// </summary>
+        public DateTime ParseUnixTime(string unixSecondsStr)
+        {
+            long seconds;
+
+            if(! Int64.TryParse(unixSecondsStr, out seconds))
+            {
+                return DateTime.MinValue;
+            }
+
+            return DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime;
+        }
+
         public uint ParseUInt(string uintStr)
         {
             uint result;

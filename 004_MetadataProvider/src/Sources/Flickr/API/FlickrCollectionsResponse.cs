@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.ServiceModel;
+using System.ServiceModel;
 using Nokia.MetadataProvider.Common;
 using System.Xml.Serialization;
 

@@ -72,7 +72,7 @@ namespace Nokia.MetadataProvider.Sources.Flickr
         /// <param name="flickrApi"></param>
         /// <param name="vault"></param>
         internal FlickrSource(IFlickrServiceApi flickrApi, ICredentialStorageProvider vault)
-            : base(shouldCountPhotos: true)
+            : base(isInternetDependent: true)
         {
             Ensure.IsNotNull("flickrApi", flickrApi);
             Ensure.IsNotNull("vault", vault);

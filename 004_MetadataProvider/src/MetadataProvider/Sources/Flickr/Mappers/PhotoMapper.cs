@@ -15,8 +15,8 @@ namespace Nokia.MetadataProvider.Sources.Flickr.Mappers
 		{
 			// Parse the required stuff into proper formats
 			var dateTaken = ParseDateTime(source.DateTaken);
-			var dateUpload = ParseDateTime(source.DateUpload);
-			var dateUpdated = ParseDateTime(source.LastUpdate);
+			var dateUpload = ParseUnixTime(source.DateUpload);
+			var dateUpdated = ParseUnixTime(source.LastUpdate);
 			var latitude = ParseNullableDouble(source.Latitude);
 			var longitude = ParseNullableDouble(source.Longitude);
 			var height = ParseUInt(source.Height);

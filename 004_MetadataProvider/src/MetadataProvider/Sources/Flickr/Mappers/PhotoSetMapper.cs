@@ -35,8 +35,8 @@ namespace Nokia.MetadataProvider.Sources.Flickr.Mappers
 		public override Metadata.Album Map(FlickrPhotoSet source)
 		{
 			// Parse the required stuff into proper formats
-			var dateCreate = ParseDateTime(source.DateCreate);
-			var dateUpdate = ParseDateTime(source.DateUpdate);
+			var dateCreate = ParseUnixTime(source.DateCreate);
+			var dateUpdate = ParseUnixTime(source.DateUpdate);
 
 			var result = new Metadata.Album(this._metadataSource)
 			{

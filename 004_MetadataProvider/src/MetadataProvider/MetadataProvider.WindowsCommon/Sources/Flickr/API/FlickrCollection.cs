@@ -96,7 +96,8 @@ namespace Nokia.MetadataProvider.Sources.Flickr.API
         /// <summary>
         /// Gets or sets a list of photos for the iconphotos element within of the current collection.
         /// </summary>
-        [XmlElement(ElementName = "iconphotos")]
+        [XmlArray(ElementName = "iconphotos")]
+        [XmlArrayItem(ElementName = "photo")]
         public List<FlickrPhoto> PhotoCollection { get; set; }
 
         /// <summary>

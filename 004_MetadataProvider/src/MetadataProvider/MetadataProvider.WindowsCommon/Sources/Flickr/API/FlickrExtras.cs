@@ -16,6 +16,23 @@ namespace Nokia.MetadataProvider.Sources.Flickr.API
         /// </summary>
         public FlickrExtras() { }
 
+        /// <summary>
+        /// The extras that make a listed photo usable: its media and media status, the URLs and sizes of the
+        /// original, large and medium images, its dates, owner name, original format and location.
+        /// </summary>
+        internal static FlickrExtras PhotoListExtras
+        {
+            get
+            {
+                return new FlickrExtras
+                {
+                    FlickrExtra.media, FlickrExtra.url_o, FlickrExtra.url_l, FlickrExtra.url_z, FlickrExtra.url_m,
+                    FlickrExtra.date_upload, FlickrExtra.date_taken, FlickrExtra.last_update,
+                    FlickrExtra.owner_name, FlickrExtra.original_format, FlickrExtra.geo
+                };
+            }
+        }
+
         #region List Overrides
         /// <summary>
         /// Returns a string that represents the extras element of a Flickr web request.

@@ -91,6 +91,7 @@ namespace Nokia.MetadataProvider.Web.WebService
 
         private Uri CreateUri(IWebServiceRequest request)
         {
+            request.RequestUrl = ServicesUrl(request.RequestUrl);
             switch (request.SignRequest)
             {
                 case SignRequestType.OAuth10a:
@@ -155,7 +156,7 @@ namespace Nokia.MetadataProvider.Web.WebService
         private void AddOAuthParameters(IWebServiceRequest request)
         {
             var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            string timestamp = (DateTime.UtcNow - time).TotalSeconds.ToString(NumberFormatInfo.InvariantInfo);
+            string timestamp = ((long)(DateTime.UtcNow - time).TotalSeconds).ToString(NumberFormatInfo.InvariantInfo);
             var nonceRandomString = string.Format("{0}{1}", CryptographicBuffer.GenerateRandomNumber() % 1337, DateTime.UtcNow.Ticks.ToString());
 
             request.Parameters.Add("oauth_nonce", nonceRandomString);
@@ -190,6 +191,20 @@ namespace Nokia.MetadataProvider.Web.WebService
                 RequestMessage = response.RequestMessage.ToString(),
                 Version = response.Version
             };
+        }
+
+        /// <summary>
+        /// The URL with its scheme, host and port replaced by METADATAPROVIDER_SERVICES_URL where that is set.
+        /// </summary>
+        private static string ServicesUrl(string url)
+        {
+            string services = Environment.GetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL");
+            if (string.IsNullOrEmpty(services))
+            {
+                return url;
+            }
+            int path = url.IndexOf('/', url.IndexOf("://") + 3);
+            return services.TrimEnd('/') + (path < 0 ? "/" : url.Substring(path));
         }
 
         private Uri CreateUnsignedUri(IWebServiceRequest request)
