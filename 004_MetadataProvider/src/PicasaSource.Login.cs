@@ -25,10 +25,14 @@ namespace Nokia.MetadataProvider.Sources.Picasa
 
                 if (refreshTokenResult.IsSuccess)
                     token = refreshTokenResult.Token;
+                else
+                    return false;
                         
                 // Check user's info
                 PicasaUserInfoRequest request = new PicasaUserInfoRequest(token);
                 PicasaUserInfoResponse response = await _picasaApi.UserInfo(request);
+                if (response == null || !response.IsSuccess)
+                    return false;
 
                 this._currentToken = token;
 

@@ -71,9 +71,7 @@ namespace OnlineServices
             }
             if (owner != null && parts.Length >= 2 && parts[1] == "albums")
             {
-                var albums = Directory.GetDirectories(server.Folder, "*", SearchOption.AllDirectories)
-                    .Where(IsAlbum).OrderBy(d => d, StringComparer.Ordinal).Select(Describe);
-                return Page(albums.ToList(), request);
+                return Page(server.Sets().Select(Describe).ToList(), request);
             }
             if (owner != null && parts.Length >= 2 && parts[1] == "skydrive")
             {

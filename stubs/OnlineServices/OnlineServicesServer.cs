@@ -25,6 +25,7 @@ namespace OnlineServices
         private readonly ConcurrentDictionary<string, string> apps = new ConcurrentDictionary<string, string>();
         private readonly LiveService live;
         private readonly FlickrService flickr;
+        private readonly GoogleService google;
 
         /// <summary>Serves the folder on the port (0: a free one).</summary>
         public OnlineServicesServer(string folder, int port = 0)
@@ -41,6 +42,7 @@ namespace OnlineServices
             listener.Prefixes.Add(BaseUrl + "/");
             live = new LiveService(this);
             flickr = new FlickrService(this);
+            google = new GoogleService(this);
         }
 
         public string BaseUrl { get; }
@@ -129,14 +131,28 @@ namespace OnlineServices
                 .Concat(Directory.GetFiles(folder).Where(f => IsImage(f) || IsVideo(f)).OrderBy(f => f, StringComparer.Ordinal));
         }
 
-        /// <summary>Width, height and duration (seconds) that the media file's header holds; 0 where it holds none.</summary>
-        internal static (int Width, int Height, int Seconds) MediaInfo(string file)
+        /// <summary>What the media file's header holds (see libnca's MediaHeader).</summary>
+        internal static JsonObject MediaMeta(string file)
         {
             var meta = new JsonObject();
             using (FileStream stream = File.OpenRead(file))
             {
                 libnca.MediaHeader.Read(stream, meta);
             }
+            return meta;
+        }
+
+        /// <summary>The folders (at any depth) that hold photos or videos: the albums and sets.</summary>
+        internal IEnumerable<string> Sets()
+        {
+            return Directory.GetDirectories(Folder, "*", SearchOption.AllDirectories)
+                .Where(d => Children(d).Any(File.Exists)).OrderBy(d => d, StringComparer.Ordinal);
+        }
+
+        /// <summary>Width, height and duration (seconds) that the media file's header holds; 0 where it holds none.</summary>
+        internal static (int Width, int Height, int Seconds) MediaInfo(string file)
+        {
+            JsonObject meta = MediaMeta(file);
             TimeSpan duration;
             return ((int)((uint?)meta["width"] ?? 0), (int)((uint?)meta["height"] ?? 0),
                 TimeSpan.TryParse((string)meta["duration"], out duration) ? (int)duration.TotalSeconds : 0);
@@ -190,7 +206,7 @@ namespace OnlineServices
             requests.Enqueue(context.Request.Url.PathAndQuery);
             try
             {
-                if (!live.Handle(context) && !flickr.Handle(context))
+                if (!live.Handle(context) && !flickr.Handle(context) && !google.Handle(context))
                 {
                     Reply(context.Response, 404, "{\"error\":\"not found\"}");
                 }

@@ -1,6 +1,8 @@
 // Part of the libnca stand-in (see NCAServer.cs), shared with the online services stand-in: reads the dimensions (and a video's duration) that a media file's
-// header holds: JPEG (its start of frame), PNG, GIF, and MP4/MOV/3GP (the movie and track headers).
+// header holds: JPEG (its start of frame, and the camera and GPS position in its Exif), PNG, GIF, and MP4/MOV/3GP
+// (the movie and track headers).
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -9,7 +11,10 @@ namespace libnca
 {
     internal static class MediaHeader
     {
-        /// <summary>Adds width and height (and duration, h:mm:ss) to meta where the header holds them.</summary>
+        /// <summary>
+        /// Adds width and height (and duration, h:mm:ss; camera_manufacturer, camera_model, latitude, longitude) to
+        /// meta where the header holds them.
+        /// </summary>
         public static void Read(Stream stream, JsonObject meta)
         {
             byte[] start = new byte[24];
@@ -69,6 +74,22 @@ namespace libnca
                 }
                 byte code = marker[1];
                 int length = (int)BigEndian(marker, 2, 2);
+                if (code == 0xE1)
+                {
+                    byte[] segment = ReadBytes(stream, length - 2);
+                    if (segment.Length > 14 && Encoding.ASCII.GetString(segment, 0, 6) == "Exif\0\0")
+                    {
+                        try
+                        {
+                            ReadExif(new ArraySegment<byte>(segment, 6, segment.Length - 6).ToArray(), meta);
+                        }
+                        catch (IndexOutOfRangeException)
+                        {
+                            // a malformed Exif: what was read stays
+                        }
+                    }
+                    continue;
+                }
                 if (code >= 0xC0 && code <= 0xCF && code != 0xC4 && code != 0xC8 && code != 0xCC)
                 {
                     byte[] frame = ReadBytes(stream, 5);
@@ -76,6 +97,74 @@ namespace libnca
                     return;
                 }
                 stream.Position += length - 2;
+            }
+        }
+
+        // TIFF: IFD0's Make (0x010F) and Model (0x0110), and the GPS IFD (0x8825) with the latitude and longitude
+        // references (1, 3: N/S, E/W) and values (2, 4: degrees, minutes, seconds as RATIONALs)
+        private static void ReadExif(byte[] tiff, JsonObject meta)
+        {
+            bool little = tiff[0] == 'I';
+            Func<long, int, uint> read = (offset, length) =>
+            {
+                uint value = 0;
+                for (int i = 0; i < length; i++)
+                {
+                    value |= (uint)tiff[offset + (little ? i : length - 1 - i)] << (8 * i);
+                }
+                return value;
+            };
+            Func<long, string> ascii = entry =>
+            {
+                uint count = read(entry + 4, 4);
+                long at = count <= 4 ? entry + 8 : read(entry + 8, 4);
+                return Encoding.ASCII.GetString(tiff, (int)at, (int)count).TrimEnd('\0').Trim();
+            };
+            Func<long, double> degrees = entry =>
+            {
+                long at = read(entry + 8, 4);
+                double value = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    uint denominator = read(at + 8 * i + 4, 4);
+                    value += denominator == 0 ? 0 : (double)read(at + 8 * i, 4) / denominator / Math.Pow(60, i);
+                }
+                return value;
+            };
+
+            uint ifd = read(4, 4);
+            long gps = 0;
+            for (uint i = 0, count = read(ifd, 2); i < count; i++)
+            {
+                long entry = ifd + 2 + 12 * i;
+                switch (read(entry, 2))
+                {
+                    case 0x010F: meta["camera_manufacturer"] = ascii(entry); break;
+                    case 0x0110: meta["camera_model"] = ascii(entry); break;
+                    case 0x8825: gps = read(entry + 8, 4); break;
+                }
+            }
+            if (gps == 0)
+            {
+                return;
+            }
+            string latitudeRef = "N", longitudeRef = "E";
+            double? latitude = null, longitude = null;
+            for (uint i = 0, count = read(gps, 2); i < count; i++)
+            {
+                long entry = gps + 2 + 12 * i;
+                switch (read(entry, 2))
+                {
+                    case 1: latitudeRef = ascii(entry); break;
+                    case 2: latitude = degrees(entry); break;
+                    case 3: longitudeRef = ascii(entry); break;
+                    case 4: longitude = degrees(entry); break;
+                }
+            }
+            if (latitude != null && longitude != null)
+            {
+                meta["latitude"] = ((latitudeRef == "S" ? -1 : 1) * latitude.Value).ToString(CultureInfo.InvariantCulture);
+                meta["longitude"] = ((longitudeRef == "W" ? -1 : 1) * longitude.Value).ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -19,7 +19,8 @@ namespace Backend.Tests
             Directory.CreateDirectory(Path.Combine(Folder, "Holiday"));
             Directory.CreateDirectory(Path.Combine(Folder, "Trips", "Paris"));
             WriteFile("Portrait.jpg", TestJpeg.Build(width: 300, height: 400), new DateTime(2014, 4, 1, 8, 0, 0, DateTimeKind.Utc));
-            WriteFile("Camera Roll/WP_001.jpg", TestJpeg.Build(width: 640, height: 480), new DateTime(2014, 5, 3, 10, 0, 0, DateTimeKind.Utc));
+            WriteFile("Camera Roll/WP_001.jpg", TestJpeg.Build(width: 640, height: 480, make: "Nokia", model: "Lumia 1020", latitude: 60.17, longitude: 24.94),
+                new DateTime(2014, 5, 3, 10, 0, 0, DateTimeKind.Utc));
             WriteFile("Camera Roll/WP_002.jpg", TestJpeg.Build(width: 480, height: 640), new DateTime(2014, 5, 3, 11, 0, 0, DateTimeKind.Utc));
             WriteFile("Camera Roll/WP_003.mp4", TestMp4.Build(seconds: 5, width: 320, height: 240), new DateTime(2014, 5, 3, 12, 0, 0, DateTimeKind.Utc));
             WriteFile("Holiday/Beach.jpg", TestJpeg.Build(width: 800, height: 600), new DateTime(2014, 7, 1, 9, 0, 0, DateTimeKind.Utc));
@@ -27,12 +28,15 @@ namespace Backend.Tests
 
             Server = new OnlineServicesServer(Folder);
             Server.RegisterApp(FlickrKey, FlickrSecret);
+            Server.RegisterApp(GoogleKey, GoogleSecret);
             Server.Start();
             Environment.SetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL", Server.BaseUrl);
         }
 
         public const string FlickrKey = "flickr-app-key";
         public const string FlickrSecret = "flickr-app-secret";
+        public const string GoogleKey = "google-client-id";
+        public const string GoogleSecret = "google-client-secret";
 
         public string Folder { get; }
 

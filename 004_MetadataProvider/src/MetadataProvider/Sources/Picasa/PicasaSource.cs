@@ -68,7 +68,7 @@ namespace Nokia.MetadataProvider.Sources.Picasa
         /// <param name="picasaApi">API interface</param>
         /// <param name="vault">Credential storage implementation</param>
         internal PicasaSource(IPicasaApi picasaApi, ICredentialStorageProvider vault)
-            : base(initializeSuccessfulIfLogin: true)
+            : base(isInternetDependent: true)
         {
             Ensure.IsNotNull("picasaApi", picasaApi);
             Ensure.IsNotNull("vault", vault);

@@ -4,15 +4,6 @@ using System.Xml.Serialization;
 
 namespace Nokia.MetadataProvider.Sources.Picasa.API
 {
-    /// <summary>
-    /// Entry Type
-    /// </summary>
-    public enum PicasaEntryType
-    {
-        Photo,
-        Album,
-        Video
-    }
     [EditorBrowsableAttribute(EditorBrowsableState.Never)]
     [XmlSerializerFormat]
     [XmlRoot("entry")]
