@@ -26,6 +26,7 @@ namespace OnlineServices
         private readonly LiveService live;
         private readonly FlickrService flickr;
         private readonly GoogleService google;
+        private readonly FacebookService facebook;
 
         /// <summary>Serves the folder on the port (0: a free one).</summary>
         public OnlineServicesServer(string folder, int port = 0)
@@ -43,6 +44,7 @@ namespace OnlineServices
             live = new LiveService(this);
             flickr = new FlickrService(this);
             google = new GoogleService(this);
+            facebook = new FacebookService(this);
         }
 
         public string BaseUrl { get; }
@@ -206,7 +208,7 @@ namespace OnlineServices
             requests.Enqueue(context.Request.Url.PathAndQuery);
             try
             {
-                if (!live.Handle(context) && !flickr.Handle(context) && !google.Handle(context))
+                if (!live.Handle(context) && !flickr.Handle(context) && !google.Handle(context) && !facebook.Handle(context))
                 {
                     Reply(context.Response, 404, "{\"error\":\"not found\"}");
                 }

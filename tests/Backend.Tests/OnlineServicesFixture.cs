@@ -29,6 +29,7 @@ namespace Backend.Tests
             Server = new OnlineServicesServer(Folder);
             Server.RegisterApp(FlickrKey, FlickrSecret);
             Server.RegisterApp(GoogleKey, GoogleSecret);
+            Server.RegisterApp(FacebookAppId, FacebookSecret);
             Server.Start();
             Environment.SetEnvironmentVariable("METADATAPROVIDER_SERVICES_URL", Server.BaseUrl);
         }
@@ -37,6 +38,8 @@ namespace Backend.Tests
         public const string FlickrSecret = "flickr-app-secret";
         public const string GoogleKey = "google-client-id";
         public const string GoogleSecret = "google-client-secret";
+        public const string FacebookAppId = "facebook-app-id";
+        public const string FacebookSecret = "facebook-app-secret";
 
         public string Folder { get; }
 

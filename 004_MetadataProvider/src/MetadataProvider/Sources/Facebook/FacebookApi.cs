@@ -135,7 +135,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         /// </summary>
         public System.Uri GetLogOutUrl(object logoutParameters)
         {
-            var url = this._facebookSourceClient.GetLoginUrl(logoutParameters);
+            var url = this._facebookSourceClient.GetLogoutUrl(logoutParameters);
             return url;
         }
 
