@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using Lumia.JpegApplicationDataParserLibrary;
 using Lumia.JpegEditDetectionLibrary;
+using Nokia.MetadataProvider;
+using Nokia.MetadataProvider.Metadata;
 
 // dotnet run --project example -- jpeg IN.jpg OUT.jpg
 if (args.Length == 3 && args[0] == "jpeg")
@@ -15,5 +17,37 @@ if (args.Length == 3 && args[0] == "jpeg")
     return 0;
 }
 
-Console.Error.WriteLine("usage: jpeg IN.jpg OUT.jpg");
+// dotnet run --project example -- list SOURCE [FOLDER]
+// SOURCE: Local (FOLDER: the pictures library), SkyDrive, Flickr, Picasa or Facebook; the online sources' app
+// credentials come from METADATAPROVIDER_API_KEY, METADATAPROVIDER_APP_ID and METADATAPROVIDER_APP_SECRET.
+if ((args.Length == 2 || args.Length == 3) && args[0] == "list" && Enum.TryParse(args[1], true, out SourceType type))
+{
+    if (args.Length == 3)
+    {
+        Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", Path.GetFullPath(args[2]));
+    }
+    IMetadataSource source = MetadataSourceFactory.GetSource(type, new SourceCredentials
+    {
+        ApiKey = Environment.GetEnvironmentVariable("METADATAPROVIDER_API_KEY"),
+        AppId = Environment.GetEnvironmentVariable("METADATAPROVIDER_APP_ID"),
+        AppSecret = Environment.GetEnvironmentVariable("METADATAPROVIDER_APP_SECRET"),
+    });
+    if (!await source.LoginAsync())
+    {
+        Console.Error.WriteLine($"{type}: sign-in failed");
+        return 1;
+    }
+
+    Album root = await source.GetRootAlbum();
+    Console.WriteLine($"{type} ({source.CurrentAccountName}): {root.Title}");
+    foreach (Media media in await root.GetChildren(false, false))
+    {
+        Console.WriteLine(media is Item item
+            ? $"  {(item is Video ? "video" : "photo")}  {item.Title}  {item.Width}x{item.Height}  {item.FileSize} bytes  {item.LastModified:s}  {item.Path}"
+            : $"  album  {media.Title}  ({media.Count})  {media.LastModified:s}");
+    }
+    return 0;
+}
+
+Console.Error.WriteLine("usage: jpeg IN.jpg OUT.jpg | list SOURCE [FOLDER]");
 return 1;

@@ -25,7 +25,7 @@ namespace Windows.Storage
             global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData), "Backend"));
     }
 
-    public sealed class StorageFolder
+    public sealed partial class StorageFolder
     {
         internal StorageFolder(string path)
         {
@@ -57,7 +57,7 @@ namespace Windows.Storage
         }
     }
 
-    public sealed class StorageFile
+    public sealed partial class StorageFile
     {
         internal StorageFile(string path)
         {

@@ -12,8 +12,8 @@ namespace libnca
     internal static class MediaHeader
     {
         /// <summary>
-        /// Adds width and height (and duration, h:mm:ss; camera_manufacturer, camera_model, latitude, longitude) to
-        /// meta where the header holds them.
+        /// Adds width and height (and duration, h:mm:ss; orientation, camera_manufacturer, camera_model, date_taken,
+        /// latitude, longitude) to meta where the header holds them.
         /// </summary>
         public static void Read(Stream stream, JsonObject meta)
         {
@@ -100,8 +100,9 @@ namespace libnca
             }
         }
 
-        // TIFF: IFD0's Make (0x010F) and Model (0x0110), and the GPS IFD (0x8825) with the latitude and longitude
-        // references (1, 3: N/S, E/W) and values (2, 4: degrees, minutes, seconds as RATIONALs)
+        // TIFF: IFD0's Orientation (0x0112), Make (0x010F) and Model (0x0110), the Exif IFD (0x8769) with
+        // DateTimeOriginal (0x9003), and the GPS IFD (0x8825) with the latitude and longitude references (1, 3: N/S,
+        // E/W) and values (2, 4: degrees, minutes, seconds as RATIONALs)
         private static void ReadExif(byte[] tiff, JsonObject meta)
         {
             bool little = tiff[0] == 'I';
@@ -133,7 +134,7 @@ namespace libnca
             };
 
             uint ifd = read(4, 4);
-            long gps = 0;
+            long gps = 0, exif = 0;
             for (uint i = 0, count = read(ifd, 2); i < count; i++)
             {
                 long entry = ifd + 2 + 12 * i;
@@ -141,7 +142,16 @@ namespace libnca
                 {
                     case 0x010F: meta["camera_manufacturer"] = ascii(entry); break;
                     case 0x0110: meta["camera_model"] = ascii(entry); break;
+                    case 0x0112: meta["orientation"] = read(entry + 8, 2).ToString(CultureInfo.InvariantCulture); break;
+                    case 0x8769: exif = read(entry + 8, 4); break;
                     case 0x8825: gps = read(entry + 8, 4); break;
+                }
+            }
+            for (uint i = 0, count = exif == 0 ? 0 : read(exif, 2); i < count; i++)
+            {
+                if (read(exif + 2 + 12 * i, 2) == 0x9003)
+                {
+                    meta["date_taken"] = ascii(exif + 2 + 12 * i);
                 }
             }
             if (gps == 0)

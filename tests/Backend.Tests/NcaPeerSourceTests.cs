@@ -49,7 +49,7 @@ namespace Backend.Tests
             File.WriteAllText(Path.Combine(m_phoneFolder, "notes.txt"), "not media");
             Environment.SetEnvironmentVariable("NCA_PHONE_FOLDER", m_phoneFolder);
 
-            var service = new NcaPeerSource(null, null, null);
+            var service = (NcaPeerSource)MetadataSourceFactory.GetSource(SourceType.NcaCompanion, null);
             var started = new TaskCompletionSource<ProximityArgs>();
             var stopped = new TaskCompletionSource<bool>();
             var devices = Channel.CreateUnbounded<(IMetadataSource Phone, NcaDeviceStatusChangeArgs Status)>();

@@ -3,6 +3,9 @@ using System.IO;
 using OnlineServices;
 using Xunit;
 
+// The sources share process-wide settings (environment variables) and static state: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Backend.Tests
 {
     /// <summary>

@@ -70,6 +70,7 @@ namespace Backend.Tests
             Item photo = (Item)children[0];
             Assert.IsNotType<Video>(photo);
             Assert.Equal((640u, 480u, cameraRoll.ID), (photo.Width, photo.Height, photo.ParentId));
+            Assert.Equal((ulong)new System.IO.FileInfo(System.IO.Path.Combine(m_services.Folder, "Camera Roll", "WP_001.jpg")).Length, photo.FileSize);
             Assert.Equal(new DateTime(2014, 5, 3, 10, 0, 0, DateTimeKind.Utc), photo.LastModified.ToUniversalTime());
             Assert.EndsWith("/content", photo.Path);
             Assert.Equal(photo.Path, photo.SmallThumbnailPath);

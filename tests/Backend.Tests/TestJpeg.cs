@@ -6,12 +6,13 @@ namespace Backend.Tests
 {
     /// <summary>
     /// Builds small JPEGs: SOI, APP0 JFIF, APP1 Exif (IFD0 with the orientation first, then camera make and model,
-    /// and, when given, an Exif IFD with Flash and a GPS IFD), [APP1 XMP], SOF0, scan bytes, EOI.
+    /// and, when given, an Exif IFD with Flash and DateTimeOriginal ("yyyy:MM:dd HH:mm:ss") and a GPS IFD), [APP1 XMP],
+    /// SOF0, scan bytes, EOI.
     /// </summary>
     internal static class TestJpeg
     {
         public static byte[] Build(ushort orientation = 1, bool xmp = false, int scanBytes = 16, ushort? flash = null, int width = 1, int height = 1,
-            string make = null, string model = null, double? latitude = null, double? longitude = null)
+            string make = null, string model = null, double? latitude = null, double? longitude = null, string taken = null)
         {
             var jpeg = new List<byte> { 0xFF, 0xD8 };
             Segment(jpeg, 0xE0, Concat(Encoding.ASCII.GetBytes("JFIF\0"), new byte[] { 1, 1, 0, 0, 1, 0, 1, 0, 0 }));
@@ -26,9 +27,18 @@ namespace Backend.Tests
             {
                 ifd0.Add(new Entry(0x0110, 2, (uint)model.Length + 1, Encoding.ASCII.GetBytes(model + "\0")));
             }
+            var exifIfd = new List<Entry>();
             if (flash != null)
             {
-                subIfds.Add((0x8769, new List<Entry> { new Entry(0x9209, 3, 1, Short(flash.Value)) }));
+                exifIfd.Add(new Entry(0x9209, 3, 1, Short(flash.Value)));
+            }
+            if (taken != null)
+            {
+                exifIfd.Add(new Entry(0x9003, 2, (uint)taken.Length + 1, Encoding.ASCII.GetBytes(taken + "\0")));
+            }
+            if (exifIfd.Count > 0)
+            {
+                subIfds.Add((0x8769, exifIfd));
             }
             if (latitude != null)
             {

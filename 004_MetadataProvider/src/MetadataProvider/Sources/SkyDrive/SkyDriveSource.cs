@@ -15,11 +15,6 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
     internal partial class SkyDriveSource : MetadataSourceBase
     {
         /// <summary>
-        /// Pixels in a megapixel.
-        /// </summary>
-        private const double MegapixelCount = 1000000;
-
-        /// <summary>
         /// The access behavior's queue: the mappers' GETs go through it.
         /// </summary>
         private SkyDriveAccessQueue _client
@@ -90,7 +85,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                 ID = Convert.ToString(pictureData["id"]),
                 LastModified = updated,
                 Path = Convert.ToString(pictureData["source"]),
-                FileSize = (ulong)(((Convert.ToInt64(pictureData["height"]) * Convert.ToInt64(pictureData["width"])) > 4)?(Convert.ToInt64((double)Convert.ToInt64(pictureData["height"]) * MegapixelCount)):0),
+                FileSize = Convert.ToUInt64(pictureData["size"]),
                 Source = SourceType.SkyDrive,
                 SourceID = ID,
                 SourceName = SkyDriveSourceName,
