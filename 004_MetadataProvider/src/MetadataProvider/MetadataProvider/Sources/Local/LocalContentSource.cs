@@ -221,14 +221,22 @@ namespace Nokia.MetadataProvider.Sources.Local
                 };
             }
 
+            media.Created = file.DateCreated;
+            media.LastModified = basic.DateModified;
+            media.FileSize = basic.Size;
+            return this.Identify(media, file, parent);
+        }
+
+        /// <summary>
+        /// Sets what names the file's media: its path, names, album and source.
+        /// </summary>
+        private Item Identify(Item media, IFile file, Album parent)
+        {
             media.ID = file.Path;
             media.Path = file.Path;
             media.FileName = file.Name;
             media.Title = file.DisplayName;
-            media.Created = file.DateCreated;
-            media.LastModified = basic.DateModified;
-            media.FileSize = basic.Size;
-            media.ParentId = parent != null ? parent.ID : System.IO.Path.GetDirectoryName(file.Path);
+            media.ParentId = parent.ID;
             media.Source = SourceType.Local;
             media.SourceID = this.ID;
             media.SourceName = this._sourceName;
@@ -291,24 +299,10 @@ namespace Nokia.MetadataProvider.Sources.Local
                 var media = new List<Media>();
                 foreach (IFile file in folder)
                 {
-                    media.Add(type == ChangeType.Deleted ? this.MakeDeletedMedia(file, parent) : await this.MakeMediaAsync(file, parent));
+                    media.Add(type == ChangeType.Deleted ? this.Identify(file.IsVideo ? new Video() : new Item(), file, parent) : await this.MakeMediaAsync(file, parent));
                 }
                 changes.Add(new MetadataChanges(parent, type, media));
             }
-        }
-
-        private Media MakeDeletedMedia(IFile file, Album parent)
-        {
-            Item media = file.IsVideo ? new Video() : new Item();
-            media.ID = file.Path;
-            media.Path = file.Path;
-            media.FileName = file.Name;
-            media.Title = file.DisplayName;
-            media.ParentId = parent.ID;
-            media.Source = SourceType.Local;
-            media.SourceID = this.ID;
-            media.SourceName = this._sourceName;
-            return media;
         }
 
         #endregion
