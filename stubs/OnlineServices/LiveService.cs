@@ -133,11 +133,6 @@ namespace OnlineServices
             return new JsonObject { ["data"] = data, ["paging"] = paging };
         }
 
-        private bool IsAlbum(string folder)
-        {
-            return Directory.GetFiles(folder).Any(f => OnlineServicesServer.IsImage(f) || OnlineServicesServer.IsVideo(f));
-        }
-
         private string IdOf(string path)
         {
             return path == server.Folder ? RootId : (Directory.Exists(path) ? "folder." : "file.") + server.KeyOf(path);
@@ -175,7 +170,7 @@ namespace OnlineServices
             };
             if (Directory.Exists(path))
             {
-                item["type"] = path != server.Folder && IsAlbum(path) ? "album" : "folder";
+                item["type"] = path != server.Folder && OnlineServicesServer.HoldsMedia(path) ? "album" : "folder";
                 item["count"] = OnlineServicesServer.Children(path).Count();
                 return item;
             }

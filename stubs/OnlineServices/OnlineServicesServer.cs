@@ -144,11 +144,17 @@ namespace OnlineServices
             return meta;
         }
 
+        /// <summary>Whether the folder holds photos or videos (an album, a set).</summary>
+        internal static bool HoldsMedia(string folder)
+        {
+            return Children(folder).Any(File.Exists);
+        }
+
         /// <summary>The folders (at any depth) that hold photos or videos: the albums and sets.</summary>
         internal IEnumerable<string> Sets()
         {
             return Directory.GetDirectories(Folder, "*", SearchOption.AllDirectories)
-                .Where(d => Children(d).Any(File.Exists)).OrderBy(d => d, StringComparer.Ordinal);
+                .Where(HoldsMedia).OrderBy(d => d, StringComparer.Ordinal);
         }
 
         /// <summary>Width, height and duration (seconds) that the media file's header holds; 0 where it holds none.</summary>
