@@ -74,6 +74,7 @@ namespace AlbumStoreComp
         private bool m_currentFailed;
         private bool m_semanticZoomActive;
         private float m_pressedX;
+        private int? m_pressedPointerId;
         private readonly RegionOfInterest m_viewport = new RegionOfInterest();
 
         public event ImageInteractionStartedHandler OnImageInteractionStarted;
@@ -197,11 +198,13 @@ namespace AlbumStoreComp
         {
             IMediaContentItem item = await m_content.GetAtAsync(index);
             OnContentRemoved?.Invoke(this, item?.GetSource()?.Uri);
+            MoveTo(System.Math.Min(index, await m_content.CountAsync() - 1));
         }
 
         public void OnPointerPressedManaged(ulong timestamp, float x, float y, int pointerId)
         {
             m_pressedX = x;
+            m_pressedPointerId = pointerId;
             OnImageInteractionStarted?.Invoke(this);
         }
 
@@ -209,9 +212,15 @@ namespace AlbumStoreComp
         {
         }
 
-        /// <summary>A horizontal swipe of more than FlickDistance flicks to the next or previous item.</summary>
+        /// <summary>A horizontal swipe of more than FlickDistance flicks to the next or previous item (on the pressed pointer's first release only).</summary>
         public void OnPointerReleasedManaged(ulong timestamp, float x, float y, int pointerId)
         {
+            if (m_pressedPointerId != pointerId)
+            {
+                return;
+            }
+
+            m_pressedPointerId = null;
             float distance = IsRightToLeft ? x - m_pressedX : m_pressedX - x;
             if (distance > FlickDistance || distance < -FlickDistance)
             {

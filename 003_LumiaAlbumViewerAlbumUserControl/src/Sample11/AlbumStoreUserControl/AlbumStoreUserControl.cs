@@ -810,7 +810,7 @@ namespace AlbumStoreUserControl
         }
 
         /// <summary>
-        /// Prepares the drawing surface once: the panel behind the overlays, and the renderer's events and the frame loop hooked.
+        /// Prepares the drawing surface once: the panel holding the control's XAML (so input on the overlays reaches it), and the renderer's events and the frame loop hooked.
         /// </summary>
         private void InitDrawingSurface()
         {
@@ -819,8 +819,9 @@ namespace AlbumStoreUserControl
                 return;
             }
 
-            Panel = new SwapChainPanel();
-            RootLayout.Children.Insert(0, Panel);
+            Panel = new SwapChainPanel { Background = new SolidColorBrush(Colors.Transparent) };
+            Content = Panel;
+            Panel.Children.Add(RootLayout);
 
             InternalViewSystem.OnImageInteractionStarted += InternalViewSystem_OnImageInteractionStarted;
             InternalViewSystem.OnBeforeTearDown += InternalViewSystem_OnBeforeTearDown;

@@ -177,7 +177,7 @@ namespace AlbumStoreUserControl
                 }
                 if (OnCaptionChanged != null)
                 {
-                    this.OnCaptionChanged(this, new CaptionChangedEventArgs(this.CaptionTextBox.Text));
+                    this.OnCaptionChanged(this, new CaptionChangedEventArgs(this.m_captionText));
                 }
             }
         }
