@@ -125,6 +125,16 @@ namespace Backend.Tests
             Assert.Equal(OverlayType.None, byName["plain.jpg"].mOverlayType);
             string pattern = System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortDatePattern;
             Assert.Equal(day.ToString(pattern) + " - " + day.AddDays(9).ToString(pattern), story.DateRangeString);
+
+            // arranged again with an earlier and a later photo: the earlier arrangement's overlays are gone
+            story.StoryElements.Add(StoryElement.Create("earlier.jpg", null));
+            story.StoryElements[^1].DateTime = day.AddDays(-1);
+            story.StoryElements.Add(StoryElement.Create("later.jpg", null));
+            story.StoryElements[^1].DateTime = day.AddDays(10);
+            StoryLineEdit.SetOverlays(story);
+            Assert.Equal(new[] { OverlayType.StartOfTheStory, OverlayType.Default, OverlayType.None, OverlayType.None, OverlayType.Default, OverlayType.None, OverlayType.None, OverlayType.EndOfTheStory },
+                story.StoryElements.Select(e => e.mOverlayType));
+            Assert.Equal(new[] { "start.jpg" }, story.StoryElements.Where(e => e.ShowDate).Select(e => e.FileName));
         }
 
         [Fact]

@@ -129,6 +129,11 @@ namespace StoryRendererController
         public static void SetOverlays(StoryLine storyLine)
         {
             var storyElements = storyLine.StoryElements;
+            foreach (StoryElement element in storyElements)
+            {
+                element.mOverlayType = StoryElement.OverlayTypeEnum.None;
+                element.ShowDate = false;
+            }
             storyElements.Sort((x, y) => x.DateTime.CompareTo(y.DateTime));
 
             // create date range string

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using StoryRendererComponent;
 using Windows.UI.Xaml;
@@ -68,8 +70,13 @@ namespace StoryRendererController
 
             m_storyLine = StoryRendererInterface.Instance.StoryLineObject;
             StoryLine filtered = StoryLineEdit.FilterNullElements(m_storyLine);
+            var playbackFiles = new Dictionary<StoryElement, string>();
+            foreach (StoryElement element in filtered.StoryElements)
+            {
+                playbackFiles[element] = await Task.Run(() => FileDetection.DecidePlaybackFile(element.FileName));
+            }
             m_storyLine.StoryElements.Clear();
-            m_storyLine.StoryElements.AddRange(filtered.StoryElements);
+            m_storyLine.StoryElements.AddRange(filtered.StoryElements.Where(element => playbackFiles[element] != null));
             StoryLineEdit.SetOverlays(m_storyLine);
             StoryLineEdit.SetTimings(m_storyLine, m_storyLine.DurationInSeconds);
 
@@ -77,12 +84,8 @@ namespace StoryRendererController
             m_renderer.PlaybackFinished += (s, args) => Analytics.AnalyticsEvent(Analytics.StoryRendererAnalyticsEvent.PlaybackFinished);
             foreach (StoryElement element in m_storyLine.StoryElements)
             {
-                string playbackFile = await Task.Run(() => FileDetection.DecidePlaybackFile(element.FileName));
-                if (playbackFile != null)
-                {
-                    Bitmap overlay = await OverlayRendering.RenderTextIntoBitmap(m_storyLine, element, OVERLAY_WIDTH, OVERLAY_HEIGHT, m_overlayContainer);
-                    m_renderer.AddClip(playbackFile, element.Duration, overlay);
-                }
+                Bitmap overlay = await OverlayRendering.RenderTextIntoBitmap(m_storyLine, element, OVERLAY_WIDTH, OVERLAY_HEIGHT, m_overlayContainer);
+                m_renderer.AddClip(playbackFiles[element], element.Duration, overlay);
             }
             m_renderer.Play(m_storyLine.AudioTrackFileName);
         }

@@ -1,6 +1,8 @@
 using System;
-using System.IO;
+using System.Threading.Tasks;
 using Lumia.JpegApplicationDataParserLibrary;
+using Windows.Storage;
+using Windows.Storage.Streams;
 
 namespace ExifTagReader
 {
@@ -27,9 +29,14 @@ namespace ExifTagReader
             try
             {
                 byte[] exifData;
-                using (FileStream stream = File.OpenRead(fileName))
+                StorageFile file = Task.Run(() => StorageFile.GetFileFromPathAsync(fileName).AsTask()).Result;
+                using (var stream = Task.Run(() => file.OpenReadAsync().AsTask()).Result)
+                using (var dataReader = new DataReader(stream))
                 {
-                    exifData = new JpegApplicationDataParser(stream).GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.EXIF);
+                    byte[] buf = new byte[stream.Size];
+                    Task.Run(() => dataReader.LoadAsync((uint)stream.Size).AsTask()).Wait();
+                    dataReader.ReadBytes(buf);
+                    exifData = new JpegApplicationDataParser(buf).GetApplicationMarkerSegment(JpegApplicationDataParser.KnownApplicationMarkers.EXIF);
                 }
                 if (exifData == null)
                 {

@@ -14,7 +14,7 @@ namespace StoryRendererController
 
             if (rm == null)
             {
-                var resourceLoader = ResourceLoader.GetForCurrentView();
+                var resourceLoader = ResourceLoader.GetForCurrentView("StoryRendererController/Resources");
 
                 ret = resourceLoader.GetString(id);
             }
