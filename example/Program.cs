@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Lumia.JpegApplicationDataParserLibrary;
 using Lumia.JpegEditDetectionLibrary;
 using Nokia.MetadataProvider;
 using Nokia.MetadataProvider.Metadata;
+using Nokia.MetadataProvider.Sources.Nca;
 
 // dotnet run --project example -- jpeg IN.jpg OUT.jpg
 if (args.Length == 3 && args[0] == "jpeg")
@@ -18,8 +20,9 @@ if (args.Length == 3 && args[0] == "jpeg")
 }
 
 // dotnet run --project example -- list SOURCE [FOLDER]
-// SOURCE: Local (FOLDER: the pictures library), SkyDrive, Flickr, Picasa or Facebook; the online sources' app
-// credentials come from METADATAPROVIDER_API_KEY, METADATAPROVIDER_APP_ID and METADATAPROVIDER_APP_SECRET.
+// SOURCE: Local (FOLDER: the pictures library), NcaCompanion (the phone that the companion service finds), SkyDrive,
+// Flickr, Picasa or Facebook; the online sources' app credentials come from METADATAPROVIDER_API_KEY,
+// METADATAPROVIDER_APP_ID and METADATAPROVIDER_APP_SECRET.
 if ((args.Length == 2 || args.Length == 3) && args[0] == "list" && Enum.TryParse(args[1], true, out SourceType type))
 {
     if (args.Length == 3)
@@ -32,7 +35,19 @@ if ((args.Length == 2 || args.Length == 3) && args[0] == "list" && Enum.TryParse
         AppId = Environment.GetEnvironmentVariable("METADATAPROVIDER_APP_ID"),
         AppSecret = Environment.GetEnvironmentVariable("METADATAPROVIDER_APP_SECRET"),
     });
-    if (!await source.LoginAsync())
+    var phoneFound = new TaskCompletionSource<IMetadataSource>();
+    if (source is INcaNotification companion)
+    {
+        companion.OnNcaDeviceStatusChangeEvent += (s, e) => phoneFound.TrySetResult((IMetadataSource)s);
+    }
+    bool signedIn = await source.LoginAsync();
+    if (signedIn && source is INcaNotification)
+    {
+        // the companion service announces the phone it finds: the phone is the source to list
+        source = await phoneFound.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        signedIn = await source.LoginAsync();
+    }
+    if (!signedIn)
     {
         Console.Error.WriteLine($"{type}: sign-in failed");
         return 1;

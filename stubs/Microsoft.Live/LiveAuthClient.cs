@@ -47,7 +47,7 @@ namespace Microsoft.Live
         private const string ClientId = "Backend";
 
         private static readonly string SessionFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Backend", "live_session");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Backend", "live_session");
 
         /// <summary>Signs in silently, with the remembered session.</summary>
         public Task<LiveLoginResult> InitializeAsync(IEnumerable<string> scopes)

@@ -22,7 +22,7 @@ namespace Windows.Storage
         public static ApplicationData Current { get; } = new ApplicationData();
 
         public StorageFolder LocalFolder { get; } = new StorageFolder(global::System.IO.Path.Combine(
-            global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData), "Backend"));
+            global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData, global::System.Environment.SpecialFolderOption.DoNotVerify), "Backend"));
     }
 
     public sealed partial class StorageFolder

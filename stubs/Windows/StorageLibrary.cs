@@ -296,7 +296,7 @@ namespace Windows.Storage.FileProperties
 
         public IAsyncOperation<VideoProperties> GetVideoPropertiesAsync()
         {
-            return new TaskAsyncOperation<VideoProperties>(Task.Run(() => new VideoProperties(Header(path))));
+            return new TaskAsyncOperation<VideoProperties>(Task.Run(() => new VideoProperties(Header(path), new FileInfo(path).Length)));
         }
 
         private static JsonObject Header(string path)
@@ -348,12 +348,14 @@ namespace Windows.Storage.FileProperties
 
     public sealed class VideoProperties
     {
-        internal VideoProperties(JsonObject meta)
+        /// <summary>The header's fields; the bitrate (bits per second) is the file's size over its duration.</summary>
+        internal VideoProperties(JsonObject meta, long size)
         {
             TimeSpan duration;
             Width = (uint?)meta["width"] ?? 0;
             Height = (uint?)meta["height"] ?? 0;
             Duration = TimeSpan.TryParse((string)meta["duration"], CultureInfo.InvariantCulture, out duration) ? duration : TimeSpan.Zero;
+            Bitrate = Duration > TimeSpan.Zero ? (uint)(size * 8 / Duration.TotalSeconds) : 0;
             Latitude = StorageItemContentProperties.Coordinate(meta, "latitude");
             Longitude = StorageItemContentProperties.Coordinate(meta, "longitude");
         }

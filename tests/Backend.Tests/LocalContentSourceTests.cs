@@ -42,8 +42,10 @@ namespace Backend.Tests
             Assert.True(source.IsAvailable);
             Assert.True(await source.LoginAsync());
 
-            List<Media> root = await (await source.GetRootAlbum()).GetChildren(false, false);
+            Album library = await source.GetRootAlbum();
+            List<Media> root = await library.GetChildren(false, false);
             Assert.Equal(new[] { "Camera Roll", "Saved" }, root.Select(m => m.Title));
+            Assert.Equal((2, 2), (library.Count, root[0].Count));
             List<Media> cameraRoll = await ((Album)root[0]).GetChildren(false, false);
             Item photo = Assert.IsType<Item>(cameraRoll[0]);
             Assert.Equal(("WP_001.jpg", 640u, 480u, "Nokia", "Lumia 1020"), (photo.FileName, photo.Width, photo.Height, photo.CameraManufacturer, photo.CameraModel));
@@ -51,7 +53,7 @@ namespace Backend.Tests
             Assert.Equal(new DateTime(2014, 5, 3, 10, 0, 0), photo.Taken);
             Assert.Equal((ulong)new FileInfo(photo.Path).Length, photo.FileSize);
             Video video = Assert.IsType<Video>(cameraRoll[1]);
-            Assert.Equal((TimeSpan.FromSeconds(7), 320u), (video.Duration, video.Width));
+            Assert.Equal((TimeSpan.FromSeconds(7), 320u, (uint)(new FileInfo(video.Path).Length * 8 / 7)), (video.Duration, video.Width, video.Bitrate));
 
             List<Media> secondPage = await ((Album)root[0]).GetChildren(false, false, startOffset: 1, itemCount: 1);
             Assert.Equal(new[] { "WP_002" }, secondPage.Select(m => m.Title));

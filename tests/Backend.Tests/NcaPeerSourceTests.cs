@@ -84,7 +84,7 @@ namespace Backend.Tests
             Assert.EndsWith("/fs/Pictures/Camera%20Roll/WP_001.jpg", photo.Path);
             Assert.Equal(("WP_002.mp4", TimeSpan.FromSeconds(5), 320u), (video.FileName, video.Duration, video.Width));
 
-            // follow the phone's media: an added file and a deleted one
+            // follow the phone's media: an added file (after a .png, which the source doesn't take) and a deleted one
             var changes = Channel.CreateUnbounded<MetadataChanges>();
             phone.MetadataChanged += (s, e) =>
             {
@@ -95,8 +95,15 @@ namespace Backend.Tests
             };
             phone.ListenMediaEvents();
             await Task.Delay(1000);
+            byte[] pngHeader = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 1, 0, 0, 0, 1 };
+            File.WriteAllBytes(Path.Combine(m_phoneFolder, "Camera Roll", "WP_003.png"), pngHeader);
+            await Task.Delay(1000);
             File.WriteAllBytes(Path.Combine(m_phoneFolder, "Camera Roll", "WP_003.jpg"), TestJpeg.Build());
-            MetadataChanges added = await Next(changes, c => c.ChangedMetadata.OfType<Item>().Any(i => i.FileName == "WP_003.jpg"));
+            MetadataChanges added = await Next(changes, c =>
+            {
+                Assert.DoesNotContain(null, c.ChangedMetadata);
+                return c.ChangedMetadata.OfType<Item>().Any(i => i.FileName == "WP_003.jpg");
+            });
             Assert.Equal(ChangeType.Added, added.Change);
             File.Delete(Path.Combine(m_phoneFolder, "Saved.jpg"));
             MetadataChanges deleted = await Next(changes, c => c.ChangedMetadata.OfType<Item>().Any(i => i.FileName == "Saved.jpg"));

@@ -967,7 +967,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
                 }
 
                 item = CurrentNcaPeers[peer_uuid].MakeItem(newItem, false, parent, mediaName, String.Empty);
-                metadataChanges.ChangedMetadata.Add(item);
+                if (item != null)
+                    metadataChanges.ChangedMetadata.Add(item);
             }
         }
 
@@ -998,7 +999,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
             newItem.Name = name;
             newItem.Path = path;
             item = CurrentNcaPeers[peer_uuid].MakeItem(newItem, false, parent, mediaName, String.Empty);
-            metadataChanges.ChangedMetadata.Add(item);
+            if (item != null)
+                metadataChanges.ChangedMetadata.Add(item);
         }
 
         private void ProcessFolderChanges(Dictionary<string, MetadataChanges> changes, ChangeType type, string path, string albumName, string peer_uuid, bool isRich, bool isVideoOnly = false)
@@ -1082,7 +1084,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
                         CurrentNcaPeers[peer_uuid].UpdateCacheList(peerList.Items[j].Path, peerList.Items[j].Name);
 
                         item = CurrentNcaPeers[peer_uuid].MakeItem(peerList.Items[j], false, null, albumName, peer_uuid);
-                        metadataChanges.ChangedMetadata.Add(item);
+                        if (item != null)
+                            metadataChanges.ChangedMetadata.Add(item);
                     }
                     else
                     {
@@ -1126,7 +1129,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
                 newItem.Name = notification.Name;
                 newItem.Path = notification.Path;                
                 item = CurrentNcaPeers[peer_uuid].MakeItem(newItem, false, parent, mediaName, String.Empty);
-                metadataChanges.ChangedMetadata.Add(item);
+                if (item != null)
+                    metadataChanges.ChangedMetadata.Add(item);
             }
             else if(notification.IsDir)
             {

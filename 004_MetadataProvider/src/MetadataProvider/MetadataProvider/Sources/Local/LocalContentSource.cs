@@ -122,7 +122,7 @@ namespace Nokia.MetadataProvider.Sources.Local
 
         protected override async Task<Album> GetRootAlbumInternal()
         {
-            return this.MakeAlbum(this._library, null);
+            return await this.MakeAlbumAsync(this._library, null);
         }
 
         /// <summary>
@@ -164,10 +164,15 @@ namespace Nokia.MetadataProvider.Sources.Local
 
         #region " Private Methods "
 
-        private Album MakeAlbum(IItem folder, Album parent)
+        /// <summary>
+        /// The folder's album; its count is of its sub-folders, photos and videos.
+        /// </summary>
+        private async Task<Album> MakeAlbumAsync(IFolder folder, Album parent)
         {
+            ICollection<IItem> children = await folder.GetItemsAsync();
             return new Album(this)
             {
+                Count = children.Count(c => !(c is IFile file) || file.IsImage || file.IsVideo),
                 ID = folder.Path,
                 Path = folder.Path,
                 Title = folder == this._library ? this._sourceName : folder.DisplayName,
@@ -186,7 +191,7 @@ namespace Nokia.MetadataProvider.Sources.Local
             var file = item as IFile;
             if (file == null)
             {
-                Album album = this.MakeAlbum(item, parent);
+                Album album = await this.MakeAlbumAsync((IFolder)item, parent);
                 album.LastModified = basic.DateModified;
                 return album;
             }
