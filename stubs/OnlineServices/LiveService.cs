@@ -97,14 +97,8 @@ namespace OnlineServices
                 {
                     children = children.Where(Directory.Exists);
                 }
-                else if (filter.Contains("photos") || filter.Contains("videos"))
-                {
-                    children = children.Where(File.Exists);
-                }
-                Func<string, object> key = request.QueryString["sort_by"] == "updated" ? f => (object)File.GetLastWriteTimeUtc(f)
-                    : request.QueryString["sort_by"] == "created" ? f => (object)File.GetCreationTimeUtc(f)
-                    : (Func<string, object>)(f => Path.GetFileName(f));
-                children = request.QueryString["sort_order"] == "descending" ? children.OrderByDescending(key) : children.OrderBy(key);
+                Func<string, DateTime> updated = f => File.GetLastWriteTimeUtc(f);
+                children = request.QueryString["sort_order"] == "descending" ? children.OrderByDescending(updated) : children.OrderBy(updated);
                 return Page(children.Select(Describe).ToList(), request);
             }
             if (parts[1] == "tags")
@@ -114,23 +108,12 @@ namespace OnlineServices
             return null;
         }
 
-        /// <summary>The items from offset, at most limit of them, and the paging links.</summary>
+        /// <summary>The items from offset, at most limit of them.</summary>
         private static JsonObject Page(List<JsonObject> items, HttpListenerRequest request)
         {
             int offset = int.TryParse(request.QueryString["offset"], out offset) ? Math.Max(offset, 0) : 0;
             int limit = int.TryParse(request.QueryString["limit"], out limit) && limit > 0 ? limit : items.Count;
-            var data = new JsonArray(items.Skip(offset).Take(limit).ToArray<JsonNode>());
-            var paging = new JsonObject();
-            string path = request.Url.GetLeftPart(UriPartial.Path);
-            if (offset + limit < items.Count)
-            {
-                paging["next"] = path + "?offset=" + (offset + limit) + "&limit=" + limit;
-            }
-            if (offset > 0)
-            {
-                paging["previous"] = path + "?offset=" + Math.Max(offset - limit, 0) + "&limit=" + limit;
-            }
-            return new JsonObject { ["data"] = data, ["paging"] = paging };
+            return new JsonObject { ["data"] = new JsonArray(items.Skip(offset).Take(limit).ToArray<JsonNode>()) };
         }
 
         private string IdOf(string path)

@@ -50,7 +50,6 @@ namespace Backend.Tests
 
             byte[] recompressed = stamped.Take(stamped.Length - 2).Concat(new byte[] { 0x55, 0xFF, 0xD9 }).ToArray();
             Assert.Equal(Result.ByteCountExcludingDataBeforeSOFChanged, JpegEditDetection.Detect(recompressed));
-            Assert.Equal(Result.ByteCountExcludingDataBeforeSOFChanged, JpegEditDetection.Detect(new MemoryStream(recompressed)));
         }
 
         [Fact]

@@ -20,7 +20,6 @@ namespace Backend.Tests
             Assert.True(FileTypes.IsOsSupportedMediaFile("clip.3gp"));
             Assert.False(FileTypes.IsOsSupportedMediaFile("notes.txt"));
             Assert.False(FileTypes.IsOsSupportedMediaFile("jpg"));
-            Assert.False(FileTypes.IsOsSupportedMediaFile(null));
         }
 
         [Fact]

@@ -26,9 +26,6 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         [DataMember(Name = "access_token")]
         public string AccessToken { get; set; }
 
-        [DataMember(Name = "token_type")]
-        public string TokenType { get; set; }
-
         [DataMember(Name = "expires_in")]
         public long ExpiresIn { get; set; }
     }

@@ -24,7 +24,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
 
         private static Resolution CreateResolution(int width, int height)
         {
-            return new Resolution { Width = (uint)Math.Max(width, 0), Height = (uint)Math.Max(height, 0) };
+            return new Resolution { Width = (uint)width, Height = (uint)height };
         }
 
         /// <summary>

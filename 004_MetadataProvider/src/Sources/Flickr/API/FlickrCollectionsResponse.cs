@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.ServiceModel;
-using System.ServiceModel;
 using Nokia.MetadataProvider.Common;
 using System.Xml.Serialization;
 

@@ -36,7 +36,7 @@ namespace Nokia.MetadataProvider.Common
 
         private static bool HasExtension(string name, string[] extensions)
         {
-            return !string.IsNullOrEmpty(name) && extensions.Contains(PathUtil.GetExtension(name, false).ToLowerInvariant());
+            return extensions.Contains(PathUtil.GetExtension(name, false).ToLowerInvariant());
         }
     }
 }

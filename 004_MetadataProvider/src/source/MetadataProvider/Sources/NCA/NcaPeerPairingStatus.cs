@@ -6,7 +6,5 @@ namespace Nokia.MetadataProvider.Sources.Nca
     internal static class NcaPeerPairingStatus
     {
         public const string NcaPeerPairingStatusPaired = "paired";
-        public const string NcaPeerPairingStatusPairingRequested = "pairing_requested";
-        public const string NcaPeerPairingStatusRejected = "rejected";
     }
 }

@@ -6,10 +6,16 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
     using Nokia.MetadataProvider.Sources.Local.Wrappers.Interfaces;
     using Nokia.MetadataProvider.Common;
 
+    /// <summary>
+    /// A wrapper for the ImageProperties object.
+    /// </summary>
     internal class ImagePropertiesWrapper : IImageInfo
     {
         #region IImageInfo Members
 
+        /// <summary>
+        /// Gets the manufacturer of the camera that took the photo.
+        /// </summary>
         public string CameraManufacturer
         {
             get
@@ -18,6 +24,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the model of the camera that took the photo.
+        /// </summary>
         public string CameraModel
         {
             get
@@ -26,6 +35,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the date when the photo was taken.
+        /// </summary>
         public DateTime DateTaken
         {
             get
@@ -34,6 +46,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the height of the photo in pixels.
+        /// </summary>
         public uint Height
         {
             get
@@ -42,8 +57,14 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the actual ImageProperties object related to this wrapper.
+        /// </summary>
         public ImageProperties InnerProperties { get; private set; }
 
+        /// <summary>
+        /// Gets the keywords associated with the photo.
+        /// </summary>
         public IEnumerable<string> Keywords
         {
             get
@@ -52,6 +73,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the latitude where the photo was taken. A null value means that location information is unavailable.
+        /// </summary>
         public double? Latitude
         {
             get
@@ -60,6 +84,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the longitude where the photo was taken. A null value means that location information is unavailable.
+        /// </summary>
         public double? Longitude
         {
             get
@@ -68,6 +95,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets a value that indicates the orientation of the photo.
+        /// </summary>
         public PhotoOrientation Orientation
         {
             get
@@ -76,6 +106,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the names of the people tagged in the photo.
+        /// </summary>
         public IEnumerable<string> PeopleNames
         {
             get
@@ -84,6 +117,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the star rating of the photo.
+        /// </summary>
         public uint Rating
         {
             get
@@ -92,6 +128,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the title of the photo.
+        /// </summary>
         public string Title
         {
             get
@@ -100,6 +139,9 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
             }
         }
 
+        /// <summary>
+        /// Gets the width of the photo in pixels.
+        /// </summary>
         public uint Width
         {
             get
@@ -112,6 +154,10 @@ namespace Nokia.MetadataProvider.Sources.Local.Wrappers
 
         #region Constructors
 
+        /// <summary>
+        /// Initializes a new instance of the ImagePropertiesWrapper class.
+        /// </summary>
+        /// <param name="properties">The ImageProperties object related to this wrapper.</param>
         public ImagePropertiesWrapper(ImageProperties properties)
         {
             Ensure.IsNotNull("properties", properties);
