@@ -46,8 +46,7 @@ namespace Microsoft.Live
         private const string RedirectUrl = "https://login.live.com/oauth20_desktop.srf";
         private const string ClientId = "Backend";
 
-        private static readonly string SessionFile = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Backend", "live_session");
+        private static readonly string SessionFile = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "live_session");
 
         /// <summary>Signs in silently, with the remembered session.</summary>
         public Task<LiveLoginResult> InitializeAsync(IEnumerable<string> scopes)

@@ -31,8 +31,7 @@ namespace Windows.Security.Credentials
     public sealed class PasswordVault
     {
         private static readonly object fileLock = new object();
-        private static readonly string StoreFile = Path.Combine(
-            global::System.Environment.GetFolderPath(global::System.Environment.SpecialFolder.LocalApplicationData, global::System.Environment.SpecialFolderOption.DoNotVerify), "Backend", "credentials.json");
+        private static readonly string StoreFile = Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "credentials.json");
 
         /// <summary>Adds the credential, replacing one of the same resource and user.</summary>
         public void Add(PasswordCredential credential)
