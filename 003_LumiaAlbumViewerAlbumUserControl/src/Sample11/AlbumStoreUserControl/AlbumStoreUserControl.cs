@@ -195,14 +195,33 @@ namespace AlbumStoreUserControl
 
             m_tapRecognizer.OnSingleTapConfirmed += m_tapRecognizer_OnSingleTapConfirmed;
             SizeChanged += AlbumStoreUserControl_SizeChanged;
-            CoreWindow.GetForCurrentThread().Activated += CoreWindow_Activated;
-            CoreApplication.Suspending += CoreApplication_Suspending;
+            Loaded += AlbumStoreUserControl_Loaded;
+            Unloaded += AlbumStoreUserControl_Unloaded;
 
             m_blockHideUITimer.Interval = new TimeSpan(m_blockHideUITime);
             m_blockHideUITimer.Tick += BlockHideUITimer_Tick;
 
             m_blockOrientationChangeTimer.Interval = new TimeSpan(m_blockOrientationChangeTime);
             m_blockOrientationChangeTimer.Tick += BlockOrientationChangeTimer_Tick;
+        }
+
+        private void AlbumStoreUserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            CoreWindow.GetForCurrentThread().Activated += CoreWindow_Activated;
+            CoreApplication.Suspending += CoreApplication_Suspending;
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
+            if (m_drawingSurfaceInitialized)
+            {
+                CompositionTarget.Rendering += CompositionTarget_Rendering;
+            }
+        }
+
+        // Window, app and frame events hold the control: dropped while it is off the page, so a discarded control is collected and its renderer stopped.
+        private void AlbumStoreUserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            CoreWindow.GetForCurrentThread().Activated -= CoreWindow_Activated;
+            CoreApplication.Suspending -= CoreApplication_Suspending;
+            CompositionTarget.Rendering -= CompositionTarget_Rendering;
         }
 
         private void BlockHideUITimer_Tick(object sender, object e)
@@ -1154,7 +1173,7 @@ namespace AlbumStoreUserControl
                         var point = e.GetCurrentPoint(this);
 
                         InternalViewSystem.OnPointerPressedManaged(point.Timestamp / 1000, (float)point.Position.X, (float)point.Position.Y, (int)point.PointerId); // send finger position and id
-                        m_tapRecognizer.OnPress(point.Position.X, point.Position.Y, (int)point.PointerId, (int)point.Timestamp / 1000);
+                        m_tapRecognizer.OnPress(point.Position.X, point.Position.Y, (int)point.PointerId, (int)(point.Timestamp / 1000));
                     }
                 }
             }
@@ -1237,7 +1256,7 @@ namespace AlbumStoreUserControl
             if(m_drawingSurfaceInitialized == true)
             {
                 InternalViewSystem.OnPointerReleasedManaged(point.Timestamp / 1000, (float)point.Position.X, (float)point.Position.Y, (int)point.PointerId); // send finger position and id
-                m_tapRecognizer.OnRelease(point.Position.X, point.Position.Y, (int)point.PointerId, (int)point.Timestamp / 1000);
+                m_tapRecognizer.OnRelease(point.Position.X, point.Position.Y, (int)point.PointerId, (int)(point.Timestamp / 1000));
             }
         }
 

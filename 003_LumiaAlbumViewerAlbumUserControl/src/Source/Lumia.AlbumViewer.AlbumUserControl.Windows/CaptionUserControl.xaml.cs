@@ -49,7 +49,7 @@ namespace AlbumStoreUserControl
             CaptionTextBox.GotFocus += CaptionGotFocus;
             CaptionTextBox.LostFocus += PortraitCaptionLostFocus;
             Loaded += CaptionLoaded;
-            Window.Current.SizeChanged += WindowSizeChanged;
+            Unloaded += CaptionUnloaded;
             m_blockFadeOut = false;
 
             this.mOutAnimationRunning = false;
@@ -67,7 +67,13 @@ namespace AlbumStoreUserControl
 
         private void CaptionLoaded(object sender, object e)
         {
+            Window.Current.SizeChanged += WindowSizeChanged;
             this.UpdateCaptionViewState(Window.Current.Bounds.Width);
+        }
+
+        private void CaptionUnloaded(object sender, object e)
+        {
+            Window.Current.SizeChanged -= WindowSizeChanged;
         }
 
         private void BlockFadeOutTimer_Tick(object sender, object e)
@@ -179,6 +185,10 @@ namespace AlbumStoreUserControl
                 {
                     this.OnCaptionChanged(this, new CaptionChangedEventArgs(this.m_captionText));
                 }
+            }
+            else if (string.IsNullOrEmpty(text))
+            {
+                ResetText();
             }
         }
 

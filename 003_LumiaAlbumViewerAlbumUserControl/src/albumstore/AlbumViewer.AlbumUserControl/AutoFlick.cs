@@ -76,6 +76,11 @@ namespace AlbumStoreUserControl
                 m_appBar.SecondaryCommands.Add(m_menuItem);
 
                 m_displayRequest = new Windows.System.Display.DisplayRequest();
+
+                if (m_bAutoFlickRunning)
+                {
+                    m_displayRequest.RequestActive();
+                }
             }
         }
 
@@ -105,6 +110,11 @@ namespace AlbumStoreUserControl
                 }
 
                 m_autoFlickTimer.Stop();
+
+                if (m_bAutoFlickRunning && m_displayRequest != null)
+                {
+                    m_displayRequest.RequestRelease();
+                }
             }
             m_disposed = true;
         }

@@ -34,6 +34,8 @@ namespace AlbumStoreUserControl
 
         DisplayRequest m_displayRequest;
 
+        bool m_displayRequestActive; // True while m_displayRequest holds an active request
+
         static BitmapImage _pauseIcon;
         static BitmapImage _pauseIconPressed;
         static BitmapImage _playIcon;
@@ -103,15 +105,17 @@ namespace AlbumStoreUserControl
         {
             await Dispatcher.RunAsync(CoreDispatcherPriority.High, () =>
             {
-                // Request active when started
-                if (eventCode == MediaEventType.SourceOpen || eventCode == MediaEventType.Playing)
+                // Request active when started, once
+                if ((eventCode == MediaEventType.SourceOpen || eventCode == MediaEventType.Playing) && !m_displayRequestActive)
                 {
                     m_displayRequest.RequestActive();
+                    m_displayRequestActive = true;
                 }
-                // Request release when paused or stopped
-                else if (eventCode == MediaEventType.Paused || eventCode == MediaEventType.Stopped)
+                // Request release when paused or stopped, if requested
+                else if ((eventCode == MediaEventType.Paused || eventCode == MediaEventType.Stopped) && m_displayRequestActive)
                 {
                     m_displayRequest.RequestRelease();
+                    m_displayRequestActive = false;
                 }
                 Windows.UI.Xaml.Media.CompositionTarget.Rendering -= CompositionTarget_Rendering;
                 Windows.UI.Xaml.Media.CompositionTarget.Rendering += CompositionTarget_Rendering;
