@@ -62,6 +62,8 @@ namespace Nokia.MetadataProvider.Sources.Picasa
             {
                 var request = new PicasaUserInfoRequest(authenticationResult.Token);
                 var response = await _picasaApi.UserInfo(request);
+                if (response == null || !response.IsSuccess)
+                    return false;
 
                 this._currentToken = authenticationResult.Token;
 

@@ -69,6 +69,7 @@ namespace Backend.Tests
             // pair
             Assert.True(await phone.LoginAsync());
             await Next(devices, d => d.Phone == phone && d.Status.PairingStatus == "paired");
+            new NcaServiceHelper(null, (NcaPeerSource)phone);
 
             // browse: folders once, photos and videos with their names, dates and sizes
             Album root = await phone.GetRootAlbum();
@@ -86,13 +87,14 @@ namespace Backend.Tests
 
             // follow the phone's media: an added file (after a .png, which the source doesn't take) and a deleted one
             var changes = Channel.CreateUnbounded<MetadataChanges>();
-            phone.MetadataChanged += (s, e) =>
+            EventHandler<EventArgs<IEnumerable<MetadataChanges>>> follow = (s, e) =>
             {
                 foreach (MetadataChanges change in e.Args)
                 {
                     changes.Writer.TryWrite(change);
                 }
             };
+            phone.MetadataChanged += follow;
             phone.ListenMediaEvents();
             await Task.Delay(1000);
             byte[] pngHeader = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 1, 0, 0, 0, 1 };
@@ -108,6 +110,22 @@ namespace Backend.Tests
             File.Delete(Path.Combine(m_phoneFolder, "Saved.jpg"));
             MetadataChanges deleted = await Next(changes, c => c.ChangedMetadata.OfType<Item>().Any(i => i.FileName == "Saved.jpg"));
             Assert.Equal(ChangeType.Deleted, deleted.Change);
+            phone.CancelListenMediaEvents();
+
+            // stopped while following the phone and started again, it follows the phone again
+            phone.ListenMediaEvents();
+            service.StopNca();
+            Assert.True(await stopped.Task.WaitAsync(Timeout));
+            stopped = new TaskCompletionSource<bool>();
+            Assert.True(await service.LoginAsync());
+            (phone, _) = await Next(devices, d => d.Status.DeviceName == "Lumia (emulated)" && d.Phone != phone);
+            Assert.True(await phone.LoginAsync());
+            await Next(devices, d => d.Phone == phone && d.Status.PairingStatus == "paired");
+            phone.MetadataChanged += follow;
+            phone.ListenMediaEvents();
+            await Task.Delay(1000);
+            File.WriteAllBytes(Path.Combine(m_phoneFolder, "WP_004.jpg"), TestJpeg.Build());
+            await Next(changes, c => c.ChangedMetadata.OfType<Item>().Any(i => i.FileName == "WP_004.jpg"));
             phone.CancelListenMediaEvents();
 
             // unpair, then stop

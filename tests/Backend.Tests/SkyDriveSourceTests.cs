@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Live;
@@ -76,6 +78,8 @@ namespace Backend.Tests
             Assert.Equal(photo.Path, photo.SmallThumbnailPath);
             Video video = Assert.IsType<Video>(children[2]);
             Assert.Equal((320u, 240u), (video.Width, video.Height));
+            string destination = "/Camera Roll/" + video.Created.Month + " " + video.Created.Year + "/WP_003.mp4";
+            Assert.Equal(Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(destination))), video.Checksum);
             Assert.Equal(new[] { 3 }, reported);
 
             List<Media> newestFirst = await cameraRoll.GetChildren(true, false);

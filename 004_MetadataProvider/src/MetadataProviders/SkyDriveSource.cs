@@ -43,6 +43,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                         tags[index++] = user.name as string;
                     }
                 }
+                Array.Resize(ref tags, index);
             }
             else
             {

@@ -203,9 +203,10 @@ namespace Nokia.MetadataProvider.Common
             var results = await BatchInitializer(_input, _batchEnd, _batchEnd + BatchSize - 1);
             _batchEnd += BatchSize;
             var items = results == null ? null : results.ToList();
-            _batchFull = items != null && items.Count >= BatchSize;
+            _batchFull = items != null && BatchSize > 0 && items.Count >= BatchSize;
             _batchExhausted = false;
-            _intermediateEnumerator = items == null ? null : items.GetEnumerator();
+            // a later batch that fails to load ends the enumeration
+            _intermediateEnumerator = items != null ? items.GetEnumerator() : IsInitialized ? new List<TIntermediate>().GetEnumerator() : null;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace Nokia.MetadataProvider.Common
@@ -31,7 +32,7 @@ namespace Nokia.MetadataProvider.Common
         {
             long seconds;
 
-            if(! Int64.TryParse(unixSecondsStr, out seconds))
+            if(! Int64.TryParse(unixSecondsStr, out seconds) || seconds < DateTimeOffset.MinValue.ToUnixTimeSeconds() || seconds > DateTimeOffset.MaxValue.ToUnixTimeSeconds())
             {
                 return DateTime.MinValue;
             }
@@ -79,7 +80,7 @@ namespace Nokia.MetadataProvider.Common
         {
             double result;
 
-            if(! Double.TryParse(doubleStr, out result))
+            if(! Double.TryParse(doubleStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 result = 0;
             }
@@ -91,7 +92,7 @@ namespace Nokia.MetadataProvider.Common
         {
             float result;
 
-            if(! float.TryParse(floatStr, out result))
+            if(! float.TryParse(floatStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result))
             {
                 result = 0;
             }
@@ -104,7 +105,7 @@ namespace Nokia.MetadataProvider.Common
             double tmp;
             double? result = null;
 
-            if(Double.TryParse(doubleStr, out tmp))
+            if(Double.TryParse(doubleStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp))
             {
                 result = tmp;
             }

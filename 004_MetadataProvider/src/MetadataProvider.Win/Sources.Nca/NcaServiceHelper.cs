@@ -88,6 +88,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
             }
             if (ncaPeerSource != null)
             {
+                CurrentNcaPeers = new Dictionary<string, NcaPeerSource>();
                 CurrentNcaPeers.Add(ncaPeerSource.NcaPeerUUID, ncaPeerSource);
             }
         }
@@ -280,7 +281,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     string f_peer_id = peerIdList.ElementAt(0);
                     UnregisterReaderForDevice(f_peer_id);
                 }
-                deviceNotificationMap = null;                
+                deviceNotificationMap.Clear();
             }
 
             CurrentNcaPeers = null;
@@ -508,6 +509,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
             }
             catch (Exception ex)
             {
+                LOG.Error("DeviceNotificationHandler: " + ex.Message);
             }
 
         }
@@ -671,16 +673,20 @@ namespace Nokia.MetadataProvider.Sources.Nca
             aggregatePeerUUID = peer_uuid;
             RestartTimer();
 
-            _notifications.AddRange(changes);
+            lock (_notifications)
+                _notifications.AddRange(changes);
             if (_notifications.Count >= maxNotificationCount)
                 ProcessNotifications(CacheChanges(), peer_uuid);
         }
 
         private List<MetadataChanges> CacheChanges()
         {
-            var result = _notifications.ToList();
-            _notifications.Clear();
-            return result;
+            lock (_notifications)
+            {
+                var result = _notifications.ToList();
+                _notifications.Clear();
+                return result;
+            }
         }
 
         private void ProcessNotifications(List<MetadataChanges> changes, string peer_uuid)

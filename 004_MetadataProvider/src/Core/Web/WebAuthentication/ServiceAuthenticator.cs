@@ -54,11 +54,11 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
                 response = response.Remove(0, index + 1);
             }
 
-            var options = response.Split('&');
+            var options = response.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var row in options)
             {
-                var rowData = row.Split('=');
-                parameters.Add(rowData[0], rowData[1]);
+                var rowData = row.Split(new[] { '=' }, 2);
+                parameters[rowData[0]] = rowData.Length > 1 ? rowData[1] : string.Empty;
             }
 
             return parameters;

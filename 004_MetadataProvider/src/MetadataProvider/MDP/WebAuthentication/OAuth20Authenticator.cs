@@ -58,6 +58,7 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
             requestTokenRequest.Parameters.Add("client_secret", request.SecretKey);
             requestTokenRequest.Parameters.Add("redirect_uri", callbackUri.AbsoluteUri);
             requestTokenRequest.Parameters.Add("code", code);
+            requestTokenRequest.Parameters.Add("grant_type", "authorization_code");
 
             var res = await WebServiceAccessor.PostAsync<OAuth20TokenResponse>(requestTokenRequest);
             if (!res.IsSuccessStatusCode)
@@ -76,7 +77,7 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
                     Token = tok.AccessToken,
                     Refresh = tok.RefreshToken,
                     Created = DateTime.UtcNow,
-                    ExpiresIn = Int32.Parse(tok.ExpiresIn)
+                    ExpiresIn = tok.ExpiresIn == null ? 0 : Int32.Parse(tok.ExpiresIn)
                 }
             };
 
@@ -95,6 +96,7 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
             requestTokenRequest.Parameters.Add("refresh_token", request.Token.Refresh);
             requestTokenRequest.Parameters.Add("client_id", request.ApiKey);
             requestTokenRequest.Parameters.Add("client_secret", request.SecretKey);
+            requestTokenRequest.Parameters.Add("grant_type", "refresh_token");
 
             var res = await WebServiceAccessor.PostAsync<OAuth20TokenResponse>(requestTokenRequest);
             if (!res.IsSuccessStatusCode)
@@ -111,9 +113,9 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
                 Token = new OAuthToken()
                 {
                     Token = tok.AccessToken,
-                    Refresh = request.Token.Refresh,
+                    Refresh = tok.RefreshToken ?? request.Token.Refresh,
                     Created = DateTime.UtcNow,
-                    ExpiresIn = Int32.Parse(tok.ExpiresIn)
+                    ExpiresIn = tok.ExpiresIn == null ? 0 : Int32.Parse(tok.ExpiresIn)
                 }
             };
 

@@ -84,7 +84,7 @@ namespace Nokia.MetadataProvider.Common
 
             var fileName = GetFileName(path);
 
-            return path.Remove(path.LastIndexOf(fileName) - 1);
+            return fileName.Length == path.Length ? string.Empty : path.Remove(path.Length - fileName.Length - 1);
         }
 
         /// <summary>

@@ -133,6 +133,9 @@ namespace Nokia.MetadataProvider.Common
             {
                 if (disposing)
                 {
+                    Cancel();
+                    _wait.Set();
+                    _worker.Wait();
                     _wait.Dispose();
                 }
 

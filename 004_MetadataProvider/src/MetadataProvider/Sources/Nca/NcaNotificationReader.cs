@@ -118,6 +118,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
 		public void Start()
 		{
+			shutdown = false;
 			ReaderStart(GenerateNotificationURL(_username, _uuid), GenerateNotificationContent(_detailed));
 		}
 

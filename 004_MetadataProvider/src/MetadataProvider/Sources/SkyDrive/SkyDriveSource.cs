@@ -98,7 +98,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
         private async Task<Video> MakeSkyDriveVideo(dynamic videoData)
         {
             dynamic uid = Convert.ToString(videoData["to"]["data"][0]["id"]);
-            dynamic album = (await _client.GetAsync(Convert.ToString(uid) + "/albums" , CancellationToken.None)).Result;
+            dynamic album = (await _client.GetAsync(Convert.ToString(videoData["parent_id"]) + "/", CancellationToken.None)).Result;
             DateTime created = DateTime.Parse(Convert.ToString(videoData["created_time"]));
             string destination = String.Concat('/', Convert.ToString(album["name"]), '/', created.Date.Month.ToString(CultureInfo.InvariantCulture), ' ', created.Date.Year.ToString(CultureInfo.InvariantCulture), '/', Convert.ToString(videoData["name"]));
             DateTime updated = DateTime.Parse(Convert.ToString(videoData["updated_time"]));

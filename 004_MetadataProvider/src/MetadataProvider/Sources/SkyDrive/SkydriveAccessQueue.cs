@@ -97,7 +97,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                         {
                             result = null;
                             await Task.Delay(retryCnt * 1000);
-                            task = _liveClient.GetAsync(url);
+                            task = _liveClient.GetAsync(url, cancel);
                         }
                     }
                     else
@@ -121,6 +121,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                     else
                     {
                         var w = waitingTcsList[0];
+                        waitingTcsList.RemoveAt(0);
                         w.TrySetResult(null);
                     }
                 }

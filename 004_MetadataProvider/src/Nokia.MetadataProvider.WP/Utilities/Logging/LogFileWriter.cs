@@ -20,9 +20,8 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                 if (null != _logFile)
                 {
                     _logFileQueue.Enqueue(text);
-                    if (0 == Interlocked.Read(ref _isBusyWritingQueuedLogEntries))
+                    if (0 == Interlocked.CompareExchange(ref _isBusyWritingQueuedLogEntries, 1, 0))
                     {
-                        Interlocked.Exchange(ref _isBusyWritingQueuedLogEntries, 1);
                         Windows.System.Threading.ThreadPool.RunAsync(action =>
                         {
                             _stringBuilder.Clear();
@@ -38,6 +37,10 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                                 {
                                     Interlocked.Exchange(ref _isBusyWritingQueuedLogEntries, 0);
                                 };
+                            }
+                            else
+                            {
+                                Interlocked.Exchange(ref _isBusyWritingQueuedLogEntries, 0);
                             }
                         });
                     }

@@ -34,7 +34,7 @@ namespace Nokia.MetadataProvider.Utilities.Logging
             string s;
             try
             {
-                s = level.ToUpper();
+                s = level.ToUpperInvariant();
             }
             catch (Exception)
             {

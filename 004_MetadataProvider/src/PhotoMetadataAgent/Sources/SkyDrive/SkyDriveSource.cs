@@ -210,7 +210,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             }
 
 
-            return false;
+            return result == AccountState.LoggedOut;
         }
 
         public async override Task<int> GetFilesCount()
@@ -227,7 +227,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
  
                     String responseString = await httpClient.GetStringAsync(new Uri(String.Format("https://api.onedrive.com/v1.0/drive/special/photos")));
 
-                    filesCount = responseString.Length;
+                    filesCount = (int)Windows.Data.Json.JsonObject.Parse(responseString).GetNamedObject("folder").GetNamedNumber("childCount");
                 }
                 catch (HttpRequestException ex)
                 {

@@ -437,7 +437,7 @@ namespace Nokia.MetadataProvider.Sources.Flickr
                 photos.AddRange(currentPageResponse.Collection.PhotoCollection);
             }
 
-            return photos;
+            return photos.Skip((page - 1) * batchSize).Take(batchSize).ToList();
         }
 
         private List<string> GetPhotoSetsInCollection(FlickrCollection collection)

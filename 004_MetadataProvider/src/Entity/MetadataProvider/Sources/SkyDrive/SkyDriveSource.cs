@@ -48,6 +48,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             if (await _accessBehavior.LoginUIAsync() == true)
             {
                 IsAvailable = true;
+                CurrentAccountName = _accessBehavior.CurrentAccountName;
                 return true;
             }
             else

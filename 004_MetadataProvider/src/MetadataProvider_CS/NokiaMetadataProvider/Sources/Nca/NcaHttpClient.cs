@@ -21,6 +21,8 @@ namespace Nokia.MetadataProvider.Sources.Nca {
 
         private ManualResetEvent _requestPutDone;
 
+        private ManualResetEvent _requestDeleteDone;
+
         private static readonly Logger LOG = Logger.GetLogger(typeof(NcaHttpClient));
 
         private static int configTimeout = 30000;
@@ -129,6 +131,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             } catch (Exception) {
                 this._get_response_string = NoResponse;
             } finally {
+                if (response != null) {
+                    response.Close();
+                }
                 response = null;
                 this._request_get_done.Set();
             }
@@ -149,6 +154,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             request.Method = NcaConnectConsts.HttpMethodPost;
             this._request_post_done = new ManualResetEvent(false);
             this._post_request_string = content;
+            this._post_response_string = NoResponse;
 
             if (customHeaders != null) {
                 foreach (KeyValuePair<string, string> kvp in customHeaders) {
@@ -170,6 +176,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                 // Convert the post data to a byte array
                 byte[] buff = Encoding.UTF8.GetBytes(this._post_request_string);
                 strm.Write(buff, 0, buff.Length);
+                strm.Close();
 
                 request.BeginGetResponse(
                     /*  The AsyncCallback delegate references the callback method to invoke when */
@@ -179,7 +186,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                         /*  information for this asynchronous request. You can use state-information */
                         /*  objects to pass information into the callback method. */
  request);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                this._post_response_string = "Failed: " + ex.Message;
+                this._request_post_done.Set();
             }
         }
 
@@ -202,6 +211,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             } catch (Exception ex) {
                 this._post_response_string = "Failed: " + ex.Message;
             } finally {
+                if (response != null) {
+                    response.Close();
+                }
                 response = null;
                 this._request_post_done.Set();
             }
@@ -215,8 +227,12 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             var request = (HttpWebRequest)WebRequest.Create(deleteRequest);
             request.ContentType = NcaConnectConsts.HttpContentTypeJson;
             request.Method = NcaConnectConsts.HttpMethodDelete;
+            this._requestDeleteDone = new ManualResetEvent(false);
+            this._deleteResponseString = NoResponse;
 
             request.BeginGetRequestStream(this.DeleteRequestCallback, request);
+
+            this._requestDeleteDone.WaitOne(this.TimeoutMS);
 
             return this._deleteResponseString;
         }
@@ -227,8 +243,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                 request.EndGetRequestStream(asyncResult);
 
                 request.BeginGetResponse(this.DeleteResponseCallback, request);
-            } catch (Exception) {
-
+            } catch (Exception ex) {
+                this._deleteResponseString = "Failed: " + ex.Message;
+                this._requestDeleteDone.Set();
             }
         }
 
@@ -246,8 +263,12 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                     this._deleteResponseString = sr.ReadToEnd();
                 }
 
+                response.Close();
                 response = null;
-            } catch {
+            } catch (Exception ex) {
+                this._deleteResponseString = "Failed: " + ex.Message;
+            } finally {
+                this._requestDeleteDone.Set();
             }
         }
         #endregion RequestDelete
@@ -261,6 +282,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             httpRequest.Method = NcaConnectConsts.HttpMethodPut;
             this._requestPutDone = new ManualResetEvent(false);
             this._postPutRequestString = content;
+            this._putResponseString = NoResponse;
 
             httpRequest.BeginGetRequestStream(this.PutRequestCallback, httpRequest);
 
@@ -270,20 +292,25 @@ namespace Nokia.MetadataProvider.Sources.Nca {
         }
 
         private void PutRequestCallback(IAsyncResult asyncResult) {
-            var request = (HttpWebRequest)asyncResult.AsyncState;
-            var strm = request.EndGetRequestStream(asyncResult);
-            var buff = Encoding.UTF8.GetBytes(this._postPutRequestString);
+            try {
+                var request = (HttpWebRequest)asyncResult.AsyncState;
+                var strm = request.EndGetRequestStream(asyncResult);
+                var buff = Encoding.UTF8.GetBytes(this._postPutRequestString);
 
-            strm.Write(buff, 0, buff.Length);
-            request.BeginGetResponse(
-            /*  The AsyncCallback delegate references the callback method to invoke when */
-            /*  the application finishes sending data to the Internet resource. */
-                    this.PutResponseCallback,
-                /*  The second parameter of BeginGetResponse() is an object containing state */
-                /*  information for this asynchronous request. You can use state-information */
-                /*  objects to pass information into the callback method. */
- request);
-
+                strm.Write(buff, 0, buff.Length);
+                strm.Close();
+                request.BeginGetResponse(
+                /*  The AsyncCallback delegate references the callback method to invoke when */
+                /*  the application finishes sending data to the Internet resource. */
+                        this.PutResponseCallback,
+                    /*  The second parameter of BeginGetResponse() is an object containing state */
+                    /*  information for this asynchronous request. You can use state-information */
+                    /*  objects to pass information into the callback method. */
+     request);
+            } catch (Exception ex) {
+                this._putResponseString = "Failed: " + ex.Message;
+                this._requestPutDone.Set();
+            }
         }
 
         private void PutResponseCallback(IAsyncResult asyncResult) {
@@ -300,6 +327,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                     this._putResponseString = sr.ReadToEnd();
                 }
 
+                response.Close();
                 response = null;
             } catch {
             } finally {
@@ -320,6 +348,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             }
             if (this._requestPutDone != null) {
                 this._requestPutDone.Dispose();
+            }
+            if (this._requestDeleteDone != null) {
+                this._requestDeleteDone.Dispose();
             }
         }
 

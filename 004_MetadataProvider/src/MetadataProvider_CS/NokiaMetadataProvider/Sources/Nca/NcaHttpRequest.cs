@@ -97,6 +97,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                             directoryList.Items.Count + itemsToGet));
 
                     nextFiles = NcaJsonSerializer.DeserializeDirectory(response);
+                    if (nextFiles == null || nextFiles.Items == null) {
+                        break;
+                    }
 
                     // Notify user
                     if (childFilesChanged != null) {
@@ -117,6 +120,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                 string error = string.Format("source == null [{0}]; source.items == null [{1}]; destination == null [{2}]; destination.items == null [{3}];", source == null, source == null || source.Items == null, destination == null, destination == null || destination.Items == null);
                 log.Error(error);
                 Debug.Assert(false, error);
+                return 0;
             }
             if (source.Items.Count == 0) {
                 return 0;

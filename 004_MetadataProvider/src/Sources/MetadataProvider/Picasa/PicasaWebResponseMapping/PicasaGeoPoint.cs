@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.ServiceModel;
 using System.Xml.Serialization;
 
@@ -36,8 +37,8 @@ namespace Nokia.MetadataProvider.Sources.Picasa.API
             if (!_hasParsedPosition && !string.IsNullOrWhiteSpace(Position))
             {
                 var parts = Position.Split(new[] {' '});
-                double.TryParse(parts[0], out _latitude);
-                double.TryParse(parts[1], out _longitude);
+                double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _latitude);
+                double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _longitude);
                 _hasParsedPosition = true;
             }
         }

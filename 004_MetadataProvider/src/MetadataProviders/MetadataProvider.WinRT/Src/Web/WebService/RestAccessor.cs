@@ -56,7 +56,7 @@ namespace Nokia.MetadataProvider.Web.WebService
             using (var client = new HttpClient())
             {
                 client.Timeout = TimeSpan.FromSeconds(10);
-                var uri = CreateUri(request);
+                var uri = CreateUri(request, "POST");
                 string baseUrl = string.IsNullOrEmpty(uri.Query) ? uri.AbsoluteUri : uri.AbsoluteUri.Replace(uri.Query, string.Empty);
                 string parameter = uri.Query.Replace("?", string.Empty);
                 var dict = new StringContent(parameter, Encoding.UTF8, "application/x-www-form-urlencoded");
@@ -77,7 +77,7 @@ namespace Nokia.MetadataProvider.Web.WebService
             using (var client = new HttpClient())
             {
                 client.Timeout = TimeSpan.FromSeconds(10);
-                var uri = CreateUri(request);
+                var uri = CreateUri(request, "DELETE");
                 AddHeaders(client, request);
 
                 var response = await client.DeleteAsync(uri);
@@ -89,13 +89,13 @@ namespace Nokia.MetadataProvider.Web.WebService
             }
         }
 
-        private Uri CreateUri(IWebServiceRequest request)
+        private Uri CreateUri(IWebServiceRequest request, string method = "GET")
         {
             request.RequestUrl = ServicesUrl(request.RequestUrl);
             switch (request.SignRequest)
             {
                 case SignRequestType.OAuth10a:
-                    return CreateOAuth10aSignedUri(request);
+                    return CreateOAuth10aSignedUri(request, method);
 
                 case SignRequestType.OAuth20:
                     throw new NotImplementedException();
@@ -106,7 +106,7 @@ namespace Nokia.MetadataProvider.Web.WebService
             }
         }
 
-        private Uri CreateOAuth10aSignedUri(IWebServiceRequest request)
+        private Uri CreateOAuth10aSignedUri(IWebServiceRequest request, string method)
         {
             AddOAuthParameters(request);
 
@@ -122,7 +122,7 @@ namespace Nokia.MetadataProvider.Web.WebService
             keyBuilder.Remove(keyBuilder.Length - 1, 1);
 
             var signatureBaseStringBuilder = new StringBuilder();
-            signatureBaseStringBuilder.Append("GET&");
+            signatureBaseStringBuilder.Append(method + "&");
             signatureBaseStringBuilder.Append(Uri.EscapeDataString(request.RequestUrl));
             signatureBaseStringBuilder.Append("&");
             signatureBaseStringBuilder.Append(Uri.EscapeDataString(keyBuilder.ToString()));

@@ -36,12 +36,12 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                     if (idxQuery != -1)
                     {
                         url = url.Substring(0, idxQuery);
+                    }
 
-                        // Check to see if the file has proper extension for the formats supported by the media player
-                        if (FileTypes.IsOsSupportedVideoFile(url))
-                        {
-                            return true;
-                        }
+                    // Check to see if the file has proper extension for the formats supported by the media player
+                    if (FileTypes.IsOsSupportedVideoFile(url))
+                    {
+                        return true;
                     }
                 }
             }

@@ -228,12 +228,16 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             try {
                 var range_String = String.Format(ResourceLoader.GetForCurrentView(implPartNameSpace + "CurrentSkyDriveSource").GetString("DownloadContentRangeString"), "0", "10240");
                 request.Headers[ResourceLoader.GetForCurrentView(implPartNameSpace + "CurrentSkyDriveSource").GetString("DownloadContentRangeNameString")] = range_String;
-                response = Task.Factory.StartNew<long>(() => { return GetContentLandingResponceSize(request.GetResponseAsync().Result); }).Result;
+                using (var landingResponse = await request.GetResponseAsync()) {
+                    response = GetContentLandingResponceSize(landingResponse);
+                }
             }
             catch (Exception exc) {
                 Debug.WriteLine ("Retry response. " + exc.Message);
                 try {
-                    response = Task.Factory.StartNew<long>(() => { return GetContentLandingResponceSize(request.GetResponseAsync().Result); }).Result;
+                    using (var landingResponse = await request.GetResponseAsync()) {
+                        response = GetContentLandingResponceSize(landingResponse);
+                    }
                 } catch (Exception ex) {
                     Debug.WriteLine(ex.StackTrace + "\n" + ex.Message);
                     return null;
@@ -277,6 +281,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
                     } while (response > 0);
 
                     bufferBytes = null;
+                    httpClient.Dispose();
                     httpClient = null;
 
                     // Extraction of media metadata

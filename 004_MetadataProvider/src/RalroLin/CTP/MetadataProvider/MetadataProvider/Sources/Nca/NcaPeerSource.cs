@@ -156,9 +156,9 @@ namespace Nokia.MetadataProvider.Sources.Nca
         public NcaPeerSource(INcaDataService ncaDataService = null, INcaServiceHelper ncaServiceHelper = null, INcaHttpClient ncaHttpClient = null)
             : base(false)
         {
-            if (HttpClient == null) HttpClient = new NcaHttpClient();
-            if (DataService == null) DataService = new NcaDataService(HttpClient);
-            if (ServiceHelper == null) ServiceHelper = NcaServiceHelper.Instance;
+            if (HttpClient == null || ncaHttpClient != null) HttpClient = ncaHttpClient ?? new NcaHttpClient();
+            if (DataService == null || ncaDataService != null) DataService = ncaDataService ?? new NcaDataService(HttpClient);
+            if (ServiceHelper == null || ncaServiceHelper != null) ServiceHelper = ncaServiceHelper ?? NcaServiceHelper.Instance;
             if (LocalNca == null) LocalNca = this;
         }
         #endregion
@@ -657,8 +657,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
             string URL = "http://localhost:9000/api/v1.0/users/anonymous/devices/" + NcaPeerUUID;
             string requestBody = "{\"meta\":{\"pairing_status\":\"paired\"}}";
-            HttpClient.RequestPut(URL, requestBody);
-            result = true;
+            string response = HttpClient.RequestPut(URL, requestBody);
+            result = response == "OK";
 
             return result;
         }
@@ -774,7 +774,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
         {
             String[] parts = unformattedDate.Split(' ');
             string dateTime = string.Empty;
-            if (parts.Length > 1)
+            if (parts.Length > 0)
             {
                 dateTime = parts[0].Replace(':', '/');
             }
