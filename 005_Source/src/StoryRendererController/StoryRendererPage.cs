@@ -24,6 +24,7 @@ namespace StoryRendererController
         private readonly StackPanel m_editPanel = new StackPanel { Visibility = Visibility.Collapsed, VerticalAlignment = VerticalAlignment.Bottom };
         private StoryRenderer m_renderer;
         private StoryLine m_storyLine;
+        private bool m_navigatedFrom;
 
         public StoryRendererPage()
         {
@@ -87,12 +88,18 @@ namespace StoryRendererController
                 Bitmap overlay = await OverlayRendering.RenderTextIntoBitmap(m_storyLine, element, OVERLAY_WIDTH, OVERLAY_HEIGHT, m_overlayContainer);
                 m_renderer.AddClip(playbackFiles[element], element.Duration, overlay);
             }
+            // left while the story was being prepared: nothing is played
+            if (m_navigatedFrom)
+            {
+                return;
+            }
             m_renderer.Play(m_storyLine.AudioTrackFileName);
         }
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
+            m_navigatedFrom = true;
             m_renderer?.Stop();
             RaiseEvent(StoryRendererEventMessage.NavigateBack, Analytics.StoryRendererAnalyticsEvent.StoryRendererPageNavigatedFrom);
         }

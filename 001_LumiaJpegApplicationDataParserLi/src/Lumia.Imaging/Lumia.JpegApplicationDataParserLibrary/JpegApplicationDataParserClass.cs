@@ -310,6 +310,7 @@ namespace Lumia.JpegApplicationDataParserLibrary
                                              0,
                                              JpegMarkerOrSegment.Length - JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE);
                         }
+                        break;
                     }
                 }
             }

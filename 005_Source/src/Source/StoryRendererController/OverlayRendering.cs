@@ -206,9 +206,10 @@ namespace StoryRendererController
 
                         // Access file to ensure failures get notified and the image as a result is set properly
                         StorageFile imageStorageFile = await StorageFile.GetFileFromApplicationUriAsync(new Uri(targetName));
-                        Stream imageStream = await imageStorageFile.OpenStreamForReadAsync();
-
-                        await bmpImage.SetSourceAsync(imageStream.AsRandomAccessStream());
+                        using (Stream imageStream = await imageStorageFile.OpenStreamForReadAsync())
+                        {
+                            await bmpImage.SetSourceAsync(imageStream.AsRandomAccessStream());
+                        }
                     }
                     catch (Exception)
                     {

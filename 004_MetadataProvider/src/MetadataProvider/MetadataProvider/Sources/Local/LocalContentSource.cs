@@ -271,12 +271,12 @@ namespace Nokia.MetadataProvider.Sources.Local
             {
                 Dictionary<string, Tuple<IFile, DateTime>> previous = this._snapshot;
                 Dictionary<string, Tuple<IFile, DateTime>> current = await this.TakeSnapshotAsync();
-                this._snapshot = current;
 
                 var changes = new List<MetadataChanges>();
                 await this.AddChangesAsync(changes, ChangeType.Added, current.Keys.Except(previous.Keys).Select(p => current[p].Item1));
                 await this.AddChangesAsync(changes, ChangeType.Modified, current.Keys.Where(p => previous.ContainsKey(p) && current[p].Item2 > previous[p].Item2).Select(p => current[p].Item1));
                 await this.AddChangesAsync(changes, ChangeType.Deleted, previous.Keys.Except(current.Keys).Select(p => previous[p].Item1));
+                this._snapshot = current;
                 if (changes.Count > 0)
                 {
                     this.OnMetadataChanged(changes);
