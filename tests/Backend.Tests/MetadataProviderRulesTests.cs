@@ -78,13 +78,7 @@ namespace Backend.Tests
             };
             await enumerator.Initialize("album");
 
-            var items = new List<int>();
-            foreach (Task<int> item in enumerator)
-            {
-                items.Add(await item);
-            }
-
-            Assert.Equal(Enumerable.Range(0, 15), items);
+            Assert.Equal(Enumerable.Range(0, 15), await ReadAtMost(enumerator, int.MaxValue));
             Assert.Equal(new[] { (0, 9), (10, 19) }, ranges);
         }
 
@@ -136,7 +130,8 @@ namespace Backend.Tests
             try
             {
                 Assert.Equal(60.17, mapper.ParseNullableDouble("60.17"));
-                Assert.Equal((60.17, 24.94), (new PicasaGeoPoint { Position = "60.17 24.94" }.Latitude, new PicasaGeoPoint { Position = "60.17 24.94" }.Longitude));
+                var point = new PicasaGeoPoint { Position = "60.17 24.94" };
+                Assert.Equal((60.17, 24.94), (point.Latitude, point.Longitude));
             }
             finally
             {
