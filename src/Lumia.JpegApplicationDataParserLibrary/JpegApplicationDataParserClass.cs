@@ -194,7 +194,7 @@ namespace Lumia.JpegApplicationDataParserLibrary
                     appMarkerSegment[1] = (byte)applicationMarker;
                     appMarkerSegment[2] = (byte)((length >> 8) & 0xFF);
                     appMarkerSegment[3] = (byte)(length & 0xFF);
-                    Buffer.BlockCopy(data, 0, appMarkerSegment, 4, data.Length);
+                    Buffer.BlockCopy(data, 0, appMarkerSegment, JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE, data.Length);
 
                     JpegMarkerOrSegment appMarkerSegmentAsJpegMarkerOrSegment =
                         new JpegMarkerOrSegment(appMarkerSegment);
@@ -297,18 +297,18 @@ namespace Lumia.JpegApplicationDataParserLibrary
 
                 for (int i = 0; i < markerAmount; ++i)
                 {
-                    JpegMarkerOrSegment JpegMarkerOrSegment = m_jpegElements[i];
-                    if (JpegMarkerOrSegment != null &&
-                        IsStartingWithIdentifier(applicationMarker, identifier, JpegMarkerOrSegment))
+                    JpegMarkerOrSegment jpegMarkerOrSegment = m_jpegElements[i];
+                    if (jpegMarkerOrSegment != null &&
+                        IsStartingWithIdentifier(applicationMarker, identifier, jpegMarkerOrSegment))
                     {
-                        marker = new byte[JpegMarkerOrSegment.Length - JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE];
+                        marker = new byte[jpegMarkerOrSegment.Length - JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE];
                         if (marker != null)
                         {
-                            Buffer.BlockCopy(JpegMarkerOrSegment.Data,
-                                             JpegMarkerOrSegment.Offset + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE,
+                            Buffer.BlockCopy(jpegMarkerOrSegment.Data,
+                                             jpegMarkerOrSegment.Offset + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE,
                                              marker,
                                              0,
-                                             JpegMarkerOrSegment.Length - JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE);
+                                             jpegMarkerOrSegment.Length - JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE);
                         }
                         break;
                     }
@@ -365,27 +365,27 @@ namespace Lumia.JpegApplicationDataParserLibrary
         /// </summary>
         /// <param name="applicationMarker">Application marker to be looked for</param>
         /// <param name="identifier">Application marker ID string to be looked for</param>
-        /// <param name="JpegMarkerOrSegment">Jpeg marker or segment to look for the identifier</param>
-        /// <returns>True if the identifier was found from the JpegMarkerOrSegment, false otherwise</returns>
+        /// <param name="jpegMarkerOrSegment">Jpeg marker or segment to look for the identifier</param>
+        /// <returns>True if the identifier was found from the jpegMarkerOrSegment, false otherwise</returns>
         private bool IsStartingWithIdentifier(ApplicationMarkers applicationMarker,
                                               byte[] identifier,
-                                              JpegMarkerOrSegment JpegMarkerOrSegment)
+                                              JpegMarkerOrSegment jpegMarkerOrSegment)
         {
             bool startsWithIdentifier = false;
 
             if (identifier != null &&
-                JpegMarkerOrSegment != null &&
-                JpegMarkerOrSegment.Data != null &&
-                (JpegMarkerOrSegment.Length >= (identifier.Length + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE)) &&
-                (JpegMarkerOrSegment.Data.Length >= (JpegMarkerOrSegment.Offset + identifier.Length + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE)) &&
-                (JpegMarkerOrSegment.Data[JpegMarkerOrSegment.Offset] == JPEG_MARKER_STARTCODE) &&
-                (JpegMarkerOrSegment.Data[JpegMarkerOrSegment.Offset + 1] == (byte)applicationMarker))
+                jpegMarkerOrSegment != null &&
+                jpegMarkerOrSegment.Data != null &&
+                (jpegMarkerOrSegment.Length >= (identifier.Length + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE)) &&
+                (jpegMarkerOrSegment.Data.Length >= (jpegMarkerOrSegment.Offset + identifier.Length + JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE)) &&
+                (jpegMarkerOrSegment.Data[jpegMarkerOrSegment.Offset] == JPEG_MARKER_STARTCODE) &&
+                (jpegMarkerOrSegment.Data[jpegMarkerOrSegment.Offset + 1] == (byte)applicationMarker))
             {
                 int identifierLength = identifier.Length;
                 bool identifierFound = true;
                 for (int i = 0; i < identifierLength; ++i)
                 {
-                    if (identifier[i] != JpegMarkerOrSegment.Data[JpegMarkerOrSegment.Offset +
+                    if (identifier[i] != jpegMarkerOrSegment.Data[jpegMarkerOrSegment.Offset +
                                                  JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE +
                                                  i])
                     {
@@ -466,43 +466,43 @@ namespace Lumia.JpegApplicationDataParserLibrary
         private bool DetectJpegMarkersUntilSOF(Stream stream)
         {
             bool possibleJpegUntilSOF = false;
-            int soiPosition = -1;
+            int sofPosition = -1;
             int length = (int)stream.Length;
             m_jpegLength = length;
-            byte[] array = new byte[4];
-            List<JpegMarkerOrSegment> list = new List<JpegMarkerOrSegment>();
+            byte[] markerBytes = new byte[JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE];
+            List<JpegMarkerOrSegment> jpegElements = new List<JpegMarkerOrSegment>();
 
             if (length > JPEG_MARKER_LENGTH)
             {
                 stream.Seek(0, SeekOrigin.Begin);
-                stream.Read(array, 0, 2);
-                if (array[0] != JPEG_MARKER_STARTCODE || array[1] != JPEG_MARKER_SOI)
+                stream.Read(markerBytes, 0, JPEG_MARKER_LENGTH);
+                if (markerBytes[0] != JPEG_MARKER_STARTCODE || markerBytes[1] != JPEG_MARKER_SOI)
                 {
                     return false;
                 }
 
                 // jpeg structure detection
-                for (int cursor = 2; cursor < (length - 9); ++cursor)
+                for (int cursor = JPEG_MARKER_LENGTH; cursor < (length - 9); ++cursor)
                 {
                     stream.Seek(cursor, SeekOrigin.Begin);
-                    stream.Read(array, 0, 4);
-                    if (array[0] == JPEG_MARKER_STARTCODE &&
-                        array[1] != JPEG_MARKER_STARTCODE &&
-                        array[1] != 0x00)
+                    stream.Read(markerBytes, 0, JPEG_MARKER_LENGTH_INCLUDING_MARKER_SIZE);
+                    if (markerBytes[0] == JPEG_MARKER_STARTCODE &&
+                        markerBytes[1] != JPEG_MARKER_STARTCODE &&
+                        markerBytes[1] != 0x00)
                     {
-                        byte blockID = array[1];
+                        byte blockID = markerBytes[1];
                         int startPosition = cursor;
-                        int blockLength = ((array[2] << 8) | array[3]) + JPEG_MARKER_LENGTH;
+                        int blockLength = ((markerBytes[2] << 8) | markerBytes[3]) + JPEG_MARKER_LENGTH;
                         if (blockID >= JPEG_MARKER_SOF0 &&
                             blockID <= JPEG_MARKER_SOF15 &&
                             blockID != JPEG_MARKER_DHT &&
                             blockID != JPEG_MARKER_JPG &&
                             blockID != JPEG_MARKER_DAC)
                         {
-                            soiPosition = startPosition;
+                            sofPosition = startPosition;
                             // Add the very last part of the data as a one JPEG marker+segment object for convenience for later usage.
-                            list.Add(new JpegMarkerOrSegment(null, soiPosition, length - soiPosition));
-                            ByteCountExcludingDataBeforeSOF = length - soiPosition;
+                            jpegElements.Add(new JpegMarkerOrSegment(null, sofPosition, length - sofPosition));
+                            ByteCountExcludingDataBeforeSOF = length - sofPosition;
                             possibleJpegUntilSOF = true;
                             break;
                         }
@@ -518,11 +518,11 @@ namespace Lumia.JpegApplicationDataParserLibrary
                                 m_jpegElements = null;
                                 return false;
                             }
-                            list.Add(new JpegMarkerOrSegment(null, startPosition, blockLength));
+                            jpegElements.Add(new JpegMarkerOrSegment(null, startPosition, blockLength));
                         }
                         cursor += (blockLength - 1);
                     }
-                    else if (array[0] != JPEG_MARKER_STARTCODE)
+                    else if (markerBytes[0] != JPEG_MARKER_STARTCODE)
                     {
                         m_jpegElements = null;
                         return false;
@@ -534,17 +534,17 @@ namespace Lumia.JpegApplicationDataParserLibrary
                 }
                 else
                 {
-                    int bufferLength = soiPosition + 9;
+                    int bufferLength = sofPosition + 9;
                     m_data = new byte[bufferLength];
                     stream.Seek(0, SeekOrigin.Begin);
                     stream.Read(m_data, 0, bufferLength);
 
-                    int jpegMarkerOrSegmentCount = list.Count;
+                    int jpegMarkerOrSegmentCount = jpegElements.Count;
                     m_jpegElements = new List<JpegMarkerOrSegment>();
                     for (int index = 0; index < jpegMarkerOrSegmentCount; ++index)
                     {
-                        int offset = list[index].Offset;
-                        int len = list[index].Length;
+                        int offset = jpegElements[index].Offset;
+                        int len = jpegElements[index].Length;
                         m_jpegElements.Add(new JpegMarkerOrSegment(m_data, offset, len));
                     }
                 }
