@@ -80,7 +80,7 @@ namespace Lumia.JpegEditDetectionLibrary
                         UInt32 dataCount = ReadUInt32(exifData, ifd0Offset + (uint)currentEntryOffset + 4, endian);
                         if (tagType == 3 && dataCount == 1)
                         {
-                            result = (UInt16)(ReadUInt16(exifData, ifd0Offset + (uint)currentEntryOffset + 8, endian) & 0xFFFF);
+                            result = ReadUInt16(exifData, ifd0Offset + (uint)currentEntryOffset + 8, endian);
                         }
                     } 
                 }

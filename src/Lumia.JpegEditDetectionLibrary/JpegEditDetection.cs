@@ -69,8 +69,8 @@ namespace Lumia.JpegEditDetectionLibrary
         /// <returns>A EditDetectionResult</returns>
         public static JpegEditDetection.EditDetectionResult Detect(string fileName)
         {
-            StorageFile testFile = Task.Run(() => StorageFile.GetFileFromPathAsync(fileName).AsTask()).Result;
-            using (var sourceImageStream = Task.Run(() => testFile.OpenReadAsync().AsTask()).Result) // using IRandomAccessStreamWithContentType
+            StorageFile jpegFile = Task.Run(() => StorageFile.GetFileFromPathAsync(fileName).AsTask()).Result;
+            using (var sourceImageStream = Task.Run(() => jpegFile.OpenReadAsync().AsTask()).Result) // using IRandomAccessStreamWithContentType
             {
                 byte[] buf = new byte[sourceImageStream.Size];
                 using (var dataReader = new Windows.Storage.Streams.DataReader(sourceImageStream))
