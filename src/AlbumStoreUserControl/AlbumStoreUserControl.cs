@@ -462,7 +462,7 @@ namespace AlbumStoreUserControl
             OnContentRemoved?.Invoke(this, new ContentRemovedEventArgs(uri));
         }
 
-        private async void InternalViewSystem_OnFlickStarted(object __param0)
+        private async void InternalViewSystem_OnFlickStarted(object sender)
         {
             await m_contentList.GetAtAsync(CurrentIndex);
 
@@ -470,8 +470,7 @@ namespace AlbumStoreUserControl
             {
                 m_isInFlick = true;
 
-                bool animate = false;
-                hideUI(animate);
+                hideUI();
                 await HideOverlayPlayButton();
             });
         }
@@ -791,8 +790,7 @@ namespace AlbumStoreUserControl
 
             await UpdateErrorTextImage();
 
-            AlbumStoreComp.Orientation AlbumStoreCompOrientation = m_currentOrientation.AlbumStoreCompOrientation();
-            InternalViewSystem.SetOrientation(AlbumStoreCompOrientation);
+            InternalViewSystem.SetOrientation(m_currentOrientation.AlbumStoreCompOrientation());
 
             m_blockOrientationChange = true;
             m_blockOrientationChangeTimer.Start();
@@ -877,8 +875,7 @@ namespace AlbumStoreUserControl
             }
 
             InternalViewSystem.RemoveContentItemAt(index);
-            bool animate = false;
-            hideUI(animate);
+            hideUI();
         }
 
         public void SetOrientation(DisplayOrientations displayOrientation)
@@ -886,7 +883,7 @@ namespace AlbumStoreUserControl
             StoreOrientation(displayOrientation);
         }
 
-        private void InternalViewSystem_OnSemanticZoomStateChanged(object _param0, bool active)
+        private void InternalViewSystem_OnSemanticZoomStateChanged(object sender, bool active)
         {
             Dispatcher.RunAsync(CoreDispatcherPriority.High, async () =>
             {
@@ -935,11 +932,8 @@ namespace AlbumStoreUserControl
             // Update debug control, if available
             if (m_debugUI != null)
             {
-                DebugUserControl debugUI = m_debugUI;
-                int i = index;
-                string u = uri;
                 int size = await m_contentList.CountAsync(); // Extra (async) call for debugging only
-                debugUI.UpdateIndexUriAndCount(i, u, size);
+                m_debugUI.UpdateIndexUriAndCount(index, uri, size);
             }
         }
 
@@ -1051,11 +1045,11 @@ namespace AlbumStoreUserControl
             OverlayPlayButton.IsEnabled = false;
             FadeInStoryboard.Stop();
 
-            int i = await ListCountAsync();
+            int count = await ListCountAsync();
 
             if (animate &&
-                i > 0 &&
-                m_selectedIndex < i && m_selectedIndex > -1)
+                count > 0 &&
+                m_selectedIndex < count && m_selectedIndex > -1)
             {
                 // Hide the OverlayPlayButton with a Fade Out
                 var item = await m_contentList.GetAtAsync(m_selectedIndex);
@@ -1220,9 +1214,7 @@ namespace AlbumStoreUserControl
                         {
                             var point = e.GetCurrentPoint(this);
 
-                            var c = point.Position;
-
-                            InternalViewSystem.OnPointerMovedManaged(point.Timestamp / 1000, (float)c.X, (float)c.Y, (int)point.PointerId);
+                            InternalViewSystem.OnPointerMovedManaged(point.Timestamp / 1000, (float)point.Position.X, (float)point.Position.Y, (int)point.PointerId);
                         }
                     }
                 }
@@ -1319,25 +1311,24 @@ namespace AlbumStoreUserControl
             }
             else
             {
-                CoreWindow d = CoreWindow.GetForCurrentThread(); 
+                CoreWindow window = CoreWindow.GetForCurrentThread(); 
 
-                m_mouseOverlayView.Height = d.Bounds.Height;
-                m_mouseOverlayView.Width = d.Bounds.Width;
-                m_Width = d.Bounds.Width;
-                m_Height = d.Bounds.Height;
+                m_mouseOverlayView.Height = window.Bounds.Height;
+                m_mouseOverlayView.Width = window.Bounds.Width;
+                m_Width = window.Bounds.Width;
+                m_Height = window.Bounds.Height;
                 if (m_captionView != null)
                 {
-                    m_captionView.SetOrientation(displayOrientation, d.Bounds);
+                    m_captionView.SetOrientation(displayOrientation, window.Bounds);
                 }
-                m_videoUI.SetOrientation(displayOrientation, d.Bounds);
+                m_videoUI.SetOrientation(displayOrientation, window.Bounds);
 
                 // Notify the view system of the oriantation
                 if (m_currentOrientation != displayOrientation)
                 {
                     m_currentOrientation = displayOrientation;
 
-                    AlbumStoreComp.Orientation AlbumStoreCompOrientation = m_currentOrientation.AlbumStoreCompOrientation();
-                    InternalViewSystem.SetOrientation(AlbumStoreCompOrientation);
+                    InternalViewSystem.SetOrientation(m_currentOrientation.AlbumStoreCompOrientation());
                 }
             }
         }
@@ -1391,9 +1382,9 @@ namespace AlbumStoreUserControl
 
         private async Task UpdateMousePrevNextButtonState()
         {
-            int i = await m_contentList.CountAsync();
-            m_mouseOverlayView.SetPrevButtonVisibility((m_contentList != null) && (i > 0) && (CurrentIndex > 0) ? Visibility.Visible : Visibility.Collapsed);
-            m_mouseOverlayView.SetNextButtonVisibility((m_contentList != null) && (i > 0) && (CurrentIndex < i - 1) ? Visibility.Visible : Visibility.Collapsed);
+            int count = await m_contentList.CountAsync();
+            m_mouseOverlayView.SetPrevButtonVisibility((m_contentList != null) && (count > 0) && (CurrentIndex > 0) ? Visibility.Visible : Visibility.Collapsed);
+            m_mouseOverlayView.SetNextButtonVisibility((m_contentList != null) && (count > 0) && (CurrentIndex < count - 1) ? Visibility.Visible : Visibility.Collapsed);
         }
 
         /// <summary>

@@ -201,21 +201,18 @@ namespace AlbumStoreUserControl
             const uint TIME_OFFSET = 100;
 
             uint startTime = 0;
-            uint timeOffset;
-
-            timeOffset = TIME_OFFSET;
 
             // pressed
             userControl.InternalViewSystem.OnPointerPressedManaged(startTime, 100, 100, 1);
-            startTime += timeOffset;
+            startTime += TIME_OFFSET;
 
             // released
             userControl.InternalViewSystem.OnPointerReleasedManaged(startTime, 100, 100, 1);
-            startTime += timeOffset;
+            startTime += TIME_OFFSET;
 
             // pressed
             userControl.InternalViewSystem.OnPointerPressedManaged(startTime, 100, 100, 1);
-            startTime += timeOffset;
+            startTime += TIME_OFFSET;
 
             // released
             userControl.InternalViewSystem.OnPointerReleasedManaged(startTime, 100, 100, 1);

@@ -33,7 +33,7 @@ namespace AlbumStoreUserControl
             m_albumAPI = albumAPI;
 
             m_DebugPrintTimer = new DispatcherTimer();
-            m_DebugPrintTimer.Interval = new TimeSpan(10000000);
+            m_DebugPrintTimer.Interval = new TimeSpan(TimeSpan.TicksPerSecond);
             m_DebugPrintTimer.Tick += m_DebugPrintTimer_Tick;
         }
 

@@ -87,12 +87,12 @@ namespace AlbumStoreUserControl
 
         public void Init()
         {
-            m_albumAPI.OnVideoMediaEvent += m_videoApi_OnMediaEvent;
+            m_albumAPI.OnVideoMediaEvent += m_albumAPI_OnVideoMediaEvent;
         }
 
         public void DeInit()
         {
-            m_albumAPI.OnVideoMediaEvent -= m_videoApi_OnMediaEvent;
+            m_albumAPI.OnVideoMediaEvent -= m_albumAPI_OnVideoMediaEvent;
             Windows.UI.Xaml.Media.CompositionTarget.Rendering -= CompositionTarget_Rendering;
         }
 
@@ -101,7 +101,7 @@ namespace AlbumStoreUserControl
         /// </summary>
         /// <param name="sender">the sender</param>
         /// <param name="eventCode">the event code</param>
-        private async void m_videoApi_OnMediaEvent(object sender, MediaEventType eventCode)
+        private async void m_albumAPI_OnVideoMediaEvent(object sender, MediaEventType eventCode)
         {
             await Dispatcher.RunAsync(CoreDispatcherPriority.High, () =>
             {

@@ -88,7 +88,7 @@ namespace ManagedUtils
 
             set
             {
-                m_timer.Interval = new TimeSpan(value * 10000); // renormailzing this to match Android's ViewConfiguration.getDoubleTapTimeout, which is in milliseconds
+                m_timer.Interval = new TimeSpan(value * TimeSpan.TicksPerMillisecond); // renormailzing this to match Android's ViewConfiguration.getDoubleTapTimeout, which is in milliseconds
             }
         }
         public int MaxTapSlop
