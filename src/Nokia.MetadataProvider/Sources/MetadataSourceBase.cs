@@ -137,8 +137,7 @@ namespace Nokia.MetadataProvider.Sources
         {
             if (this.IsAvailable)
             {
-                var data = await this.GetChildrenInternal(album, newestFirst, onlyAlbums, startIndex, itemCount, chunksize, cancel);
-                return data;
+                return await this.GetChildrenInternal(album, newestFirst, onlyAlbums, startIndex, itemCount, chunksize, cancel);
             }
             else
             {
@@ -156,8 +155,7 @@ namespace Nokia.MetadataProvider.Sources
         {
             if (this.IsAvailable)
             {
-                var rootAlbum = await this.GetRootAlbumInternal();
-                return rootAlbum;
+                return await this.GetRootAlbumInternal();
             }
             else
             {
@@ -173,8 +171,7 @@ namespace Nokia.MetadataProvider.Sources
             {
                 if (this is SkyDriveSource)
                 {
-                    var rootAlbums = await this.GetRootAlbumsInternal();
-                    return rootAlbums;
+                    return await this.GetRootAlbumsInternal();
                 }
                 else
                 {
@@ -198,8 +195,7 @@ namespace Nokia.MetadataProvider.Sources
         {
             if (this.IsAvailable)
             {
-                var cameraRoll = await this.GetCameraRollInternal();
-                return cameraRoll;
+                return await this.GetCameraRollInternal();
             }
             else
             {

@@ -202,18 +202,18 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                 group = string.Empty;
             }
 
-            string peerPicturesRoute = NcaConnectConsts.HttpApitagBegin + f_user_id + NcaConnectConsts.HttpApiTagDevices +
+            string peerVideosRoute = NcaConnectConsts.HttpApitagBegin + f_user_id + NcaConnectConsts.HttpApiTagDevices +
                             f_uuid + NcaConnectConsts.HttpApiTagFsVideoCaps;
 
             if (string.IsNullOrEmpty(group)) {
-                peerPicturesRoute = peerPicturesRoute.TrimEnd('/');
+                peerVideosRoute = peerVideosRoute.TrimEnd('/');
             } else {
                 // included '/' in the start index
-                peerPicturesRoute += group.TrimEnd('/');
+                peerVideosRoute += group.TrimEnd('/');
             }
 
             // request category listing
-            return this.GetDirectoryListing(peerPicturesRoute, startIndex, endIndex, null);
+            return this.GetDirectoryListing(peerVideosRoute, startIndex, endIndex, null);
         }
 
         #endregion GetPeerVideoDirectoryListing
@@ -224,8 +224,7 @@ namespace Nokia.MetadataProvider.Sources.Nca {
             string peerDevicesRoute = NcaConnectConsts.HttpApitagBegin + f_user_id + NcaConnectConsts.HttpApiTagGetDevices;
 
             // request category listing
-            var response = this.Client.RequestGet(NcaConfig.HttpLocalhostUri, peerDevicesRoute);
-            return response;
+            return this.Client.RequestGet(NcaConfig.HttpLocalhostUri, peerDevicesRoute);
         }
 
         #endregion GetPeerList

@@ -95,9 +95,9 @@ namespace Nokia.MetadataProvider.Sources.Nca {
                 }
 
                 // Filling in the result collection
-                NcaDirectoryListItem item2 = null;
-                itemDictionary.TryGetValue(jsonItemName, out item2);
-                item2.Meta = metadata;
+                NcaDirectoryListItem listItem = null;
+                itemDictionary.TryGetValue(jsonItemName, out listItem);
+                listItem.Meta = metadata;
             }
 
             return result;

@@ -169,20 +169,20 @@ namespace Nokia.MetadataProvider.Sources.Nca
         {
             try
             {
-                var videDirlist = DataService.GetPeerVideoDirectoryListing(userName, sourceID, parent, startIndex, endIndex);
+                var videoDirList = DataService.GetPeerVideoDirectoryListing(userName, sourceID, parent, startIndex, endIndex);
 
                 if (isVideoOnly)
                 {
-                    return videDirlist;
+                    return videoDirList;
                 }
 
                 var dirList = DataService.GetPeerDirectoryListing(userName, sourceID, parent, startIndex, endIndex, childFilesChanged);
 
                 IEnumerable<NcaDirectoryListItem> dbItem;
 
-                if (videDirlist != null && dirList != null)
+                if (videoDirList != null && dirList != null)
                 {
-                    foreach (var videoItem in videDirlist.Items)
+                    foreach (var videoItem in videoDirList.Items)
                     {
                         if (videoItem.IsDir)
                         {
@@ -286,7 +286,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
             {
                 Created = date,
                 SourceID = this.NcaPeerUUID,
-                Path = "http://localhost:9000/".TrimEnd('/') + (albumName.Length == 0 ? path : ((path + "/" + albumName + "/")).Replace("//", "/")),
+                Path = NcaConfig.HttpLocalhostUri.TrimEnd('/') + (albumName.Length == 0 ? path : ((path + "/" + albumName + "/")).Replace("//", "/")),
                 Source = SourceType.NcaCompanion,
                 ID = albumName.Length == 0 ? path : ((path + "/" + albumName + "/")).Replace("//", "/").Replace("/<INTERNAL>", "").Replace(blankSpaceEncode, blankSpaceDecode),
                 Title = albumName
@@ -318,7 +318,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     videoItem = new NcaDirectoryVideoMetadata();
                 }
 
-                var retUrl = "http://localhost:9000/".TrimEnd('/');
+                var retUrl = NcaConfig.HttpLocalhostUri.TrimEnd('/');
                 var thumbUrl = retUrl + videoItem.ThumbUrl;
 
                 string ParentId = dirListItem.Path;
@@ -330,13 +330,13 @@ namespace Nokia.MetadataProvider.Sources.Nca
                 var itemUrl = (retUrl + dirListItem.Path + dirListItem.Name).Replace(this.blankSpaceEncode, this.blankSpaceDecode);
                 string[] videoDurationArr = videoItem?.Duration?.Split(':');
 
-                int d1 = 0, d2 = 0, d3 = 0; //duration values in hours:mins:secs
+                int hours = 0, minutes = 0, seconds = 0; //duration values in hours:mins:secs
 
                 if (videoDurationArr?.Length == 3)
                 {
-                    d1 = Convert.ToInt32(videoDurationArr[0]);
-                    d2 = Convert.ToInt32(videoDurationArr[1]);
-                    d3 = Convert.ToInt32(videoDurationArr[2]);
+                    hours = Convert.ToInt32(videoDurationArr[0]);
+                    minutes = Convert.ToInt32(videoDurationArr[1]);
+                    seconds = Convert.ToInt32(videoDurationArr[2]);
                 }
 
                 double? latitudeVideo = null;
@@ -370,7 +370,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     SourceID = (mediaAlbum != null ? mediaAlbum.SourceID : sourceID),
                     Latitude = latitudeVideo,
                     Longitude = longitudeVideo,
-                    Duration = new TimeSpan(d1, d2, d3),
+                    Duration = new TimeSpan(hours, minutes, seconds),
                 };
             }
             else if ((mediaItem == null) || (FileType.IsOsSupportedImageFile(dirListItem.Name)))
@@ -381,7 +381,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     pictureItem = new NcaDirectoryPictureMetadata();
                 }
 
-                var retUrl = "http://localhost:9000/".TrimEnd('/');
+                var retUrl = NcaConfig.HttpLocalhostUri.TrimEnd('/');
 
                 string ParentId = dirListItem.Path;
                 ParentId = ParentId.Replace("/<INTERNAL>", "").Replace(blankSpaceEncode, blankSpaceDecode);
@@ -515,27 +515,23 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
         public override async Task<bool> InitializeAsync()
         {
-            var result = await ServiceHelper.StartNca();
-            return result;
+            return await ServiceHelper.StartNca();
         }
 
         protected async override Task<bool> LoginUIAsync()
         {
             if (PairingStatus == "pairing_requested")
             {
-                var serviceBoolValue = await SendPairedRequest();
-                return serviceBoolValue;
+                return await SendPairedRequest();
             }
             else
             {
-                var serviceBoolValue = await SendConnectionRequest();
-                return serviceBoolValue;
+                return await SendConnectionRequest();
             }
         }
         public async override Task<bool> LogoutAsync()
         {
-            var result = await SendDisconnectRequest();
-            return result;
+            return await SendDisconnectRequest();
         }
 
         #endregion
@@ -570,10 +566,10 @@ namespace Nokia.MetadataProvider.Sources.Nca
             List<NcaDirectoryListItem> dirListing = await GetDirectoryListing(albumPath);
             foreach (NcaDirectoryListItem item in dirListing)
             {
-                string parent = "http://localhost:9000/".TrimEnd('/');
+                string parent = NcaConfig.HttpLocalhostUri.TrimEnd('/');
                 string NewAlbumPath = item.Name.Length == 0 ? item.Path : ((item.Path + "/" + item.Name + "/")).Replace("//", "/");
-                string absoultPath = parent + NewAlbumPath;
-                await GetSubfolders(absoultPath);
+                string absolutePath = parent + NewAlbumPath;
+                await GetSubfolders(absolutePath);
             }
         }
 
@@ -707,7 +703,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
 
         public void ActivateNcaPeer(NcaPeerListItem peerItem)
         {
-            this.NcaUserName = "anonymous";
+            this.NcaUserName = NcaConfig.UserName;
             this.NcaPeerName = peerItem.FriendlyName;
             this.CurrentAccountName = peerItem.FriendlyName;
             this.PrivateIP = peerItem.PrivateIp;

@@ -61,7 +61,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
                 return _instance;
             }
         }
-        private NotificationStateChangeHandler jh;
+        private NotificationStateChangeHandler notificationStateChanged;
         private INcaNotificationReader notificationReader;
         private NcaHttpClient ncaHttpClient = new NcaHttpClient();
 
@@ -99,25 +99,25 @@ namespace Nokia.MetadataProvider.Sources.Nca
         {
             add
             {
-                NotificationStateChangeHandler notificationStateChangeHandler = this.jh;
+                NotificationStateChangeHandler notificationStateChangeHandler = this.notificationStateChanged;
                 NotificationStateChangeHandler tmpHandler;
                 do
                 {
                     tmpHandler = notificationStateChangeHandler;
-                    NotificationStateChangeHandler value2 = (NotificationStateChangeHandler)Delegate.Combine(tmpHandler, value);
-                    notificationStateChangeHandler = System.Threading.Interlocked.CompareExchange<NotificationStateChangeHandler>(ref this.jh, value2, tmpHandler);
+                    NotificationStateChangeHandler newHandler = (NotificationStateChangeHandler)Delegate.Combine(tmpHandler, value);
+                    notificationStateChangeHandler = System.Threading.Interlocked.CompareExchange<NotificationStateChangeHandler>(ref this.notificationStateChanged, newHandler, tmpHandler);
                 }
                 while (notificationStateChangeHandler != tmpHandler);
             }
             remove
             {
-                NotificationStateChangeHandler notificationStateChangeHandler = this.jh;
+                NotificationStateChangeHandler notificationStateChangeHandler = this.notificationStateChanged;
                 NotificationStateChangeHandler tmpHandler;
                 do
                 {
                     tmpHandler = notificationStateChangeHandler;
-                    NotificationStateChangeHandler value2 = (NotificationStateChangeHandler)Delegate.Remove(tmpHandler, value);
-                    notificationStateChangeHandler = System.Threading.Interlocked.CompareExchange<NotificationStateChangeHandler>(ref this.jh, value2, tmpHandler);
+                    NotificationStateChangeHandler newHandler = (NotificationStateChangeHandler)Delegate.Remove(tmpHandler, value);
+                    notificationStateChangeHandler = System.Threading.Interlocked.CompareExchange<NotificationStateChangeHandler>(ref this.notificationStateChanged, newHandler, tmpHandler);
                 }
                 while (notificationStateChangeHandler != tmpHandler);
             }
@@ -126,7 +126,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
         //switch between user_ids to associate with different users
         public string NcaUserName
         {
-            get { return "anonymous"; }
+            get { return NcaConfig.UserName; }
         }
         //return uniquie uuid associated with a user
         public string LocalDeviceUUID
@@ -141,12 +141,12 @@ namespace Nokia.MetadataProvider.Sources.Nca
             ProximityArgs proximityArgs = new ProximityArgs();
             proximityArgs.UserName = NcaUserName;
             proximityArgs.LocalDeviceID = LocalDeviceUUID;
-            proximityArgs.LocalPort = "9000";
-            proximityArgs.TabletName = "Nokia Studio";
-            proximityArgs.PeerDeviceType = "WindowsPhone";
+            proximityArgs.LocalPort = NcaConfig.LocalPort;
+            proximityArgs.TabletName = NcaConfig.TabletName;
+            proximityArgs.PeerDeviceType = NcaConfig.PeerDeviceType;
 
             NcaPeerSource.LocalNca.NcaPeerUUID = LocalDeviceUUID;
-            NcaPeerSource.LocalNca.NcaPeerName = "Nokia Studio";
+            NcaPeerSource.LocalNca.NcaPeerName = NcaConfig.TabletName;
             EventArgs<ProximityArgs> args = new EventArgs<ProximityArgs>(proximityArgs);
 
             if (CurrentNcaPeers == null)
@@ -182,8 +182,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
         private void NcaNotificationStateChangeHandler(bool f_state)
         {
             notificationStarted = f_state;
-            if (jh != null)
-                jh(f_state);
+            if (notificationStateChanged != null)
+                notificationStateChanged(f_state);
         }
 
         private string GetTabletColor()
@@ -233,8 +233,8 @@ namespace Nokia.MetadataProvider.Sources.Nca
                     NcaService.set_value("nca.disable_local_pictures", "true");
                     NcaService.set_value("nca.disable_local_videos", "true");
 
-                    IReadOnlyList<Windows.Networking.HostName> ns = Windows.Networking.Connectivity.NetworkInformation.GetHostNames();
-                    Windows.Networking.HostName hostName = ns.FirstOrDefault(name => (name.DisplayName.Contains(".local")));
+                    IReadOnlyList<Windows.Networking.HostName> hostNames = Windows.Networking.Connectivity.NetworkInformation.GetHostNames();
+                    Windows.Networking.HostName hostName = hostNames.FirstOrDefault(name => (name.DisplayName.Contains(".local")));
                     string ncdName = hostName.DisplayName.Replace(".local", "");
                     NcaService.set_value("user.ncd_name", ncdName.ToLower());
                     NcaService.set_value("user.ncd_color", GetTabletColor());
@@ -573,9 +573,7 @@ namespace Nokia.MetadataProvider.Sources.Nca
         internal async Task<List<MetadataChanges>> NotificationHandler(string notificationContent, string peer_uuid)
         {
             LOG.Log(LogLevel.INFO, "MediaNotificationHandler triggered\n\r" + notificationContent);
-            var jsonContent = notificationContent;
-
-            string[] notifications = jsonContent.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+            string[] notifications = notificationContent.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
             List<MetadataChanges> changes = null;
             foreach (string notification in notifications)

@@ -33,7 +33,7 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                             if (0 < _stringBuilder.Length)
                             {
                                 IAsyncAction writeAction = FileIO.AppendTextAsync(_logFile, _stringBuilder.ToString());
-                                writeAction.Completed = (param0, param1) =>
+                                writeAction.Completed = (asyncInfo, asyncStatus) =>
                                 {
                                     Interlocked.Exchange(ref _isBusyWritingQueuedLogEntries, 0);
                                 };
@@ -82,9 +82,8 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                 if ((_logFile == null) && !_isInitializing)
                 {
                     _isInitializing = true;
-                    var baseDirectory = DefaultLogBaseDirectory;
-                    var task = baseDirectory.CreateFileAsync(GenLogFilePath(), CreationCollisionOption.OpenIfExists);
-                    task.Completed = (param0, param1) =>
+                    var task = DefaultLogBaseDirectory.CreateFileAsync(GenLogFilePath(), CreationCollisionOption.OpenIfExists);
+                    task.Completed = (asyncInfo, asyncStatus) =>
                     {
                         _logFile = task.GetResults();
                         _isInitializing = false;

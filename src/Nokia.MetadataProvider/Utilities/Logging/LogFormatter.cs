@@ -9,9 +9,7 @@ namespace Nokia.MetadataProvider.Utilities.Logging
         {
             get
             {
-                var d = DateTime.Now;
-                var date = d.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                return date;
+                return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             }
         }
 
@@ -19,17 +17,13 @@ namespace Nokia.MetadataProvider.Utilities.Logging
         {
             get
             {
-                var d = DateTime.Now;
-                var date = d.ToString("yyyy-MM-dd_HH-mm-ss");
-                return date;
+                return DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
             }
         }
 
         public string GetMessage(Type t, LogLevel level, Exception ex, string message)
         {
-            StringBuilder s = GetMessage(t, level, null, ex, message);
-
-            return s.ToString();
+            return GetMessage(t, level, null, ex, message).ToString();
         }
 
         public string GetMessage(Type t, LogLevel level, Exception ex)

@@ -71,10 +71,10 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                 return LogLevel.FATAL;
             }
 
-            string opt = String.Format("{0}: Unsupported log level string value.", level);
-            Log.Error(opt);
+            string message = String.Format("{0}: Unsupported log level string value.", level);
+            Log.Error(message);
 
-            throw new ArgumentException(opt);
+            throw new ArgumentException(message);
         }
     }
 }

@@ -280,8 +280,7 @@ namespace Nokia.MetadataProvider.Utilities.Logging
                 return;
             }
 
-            string s = Format.GetMessage(ClientType, level, e, message);
-            LOG.Log(s);
+            LOG.Log(Format.GetMessage(ClientType, level, e, message));
         }
 
         #endregion

@@ -56,30 +56,30 @@ namespace Nokia.MetadataProvider.Web.WebAuthentication
             // Build OAuth authorization url
             var loginUrl = string.Format(request.LoginUrl, oAuthToken);
 
-            WebAuthenticationResult part1 = null;
+            WebAuthenticationResult authorizeResult = null;
 
             try
             {
                 // Show login page
                 Debug.WriteLine(">>>>>> OAuthAuthenticator.LoginAndAuthorizeUserAsync - Authenticate OAuth authorization page: {0}, callback url: {1}", loginUrl, callbackUri);
 
-                part1 = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, new System.Uri(loginUrl), callbackUri);
+                authorizeResult = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, new System.Uri(loginUrl), callbackUri);
 
 
-                Debug.WriteLine(">>>>>> OAuthAuthenticator.LoginAndAuthorizeUserAsync - OAuth check response status: {0}", part1.ResponseStatus);
+                Debug.WriteLine(">>>>>> OAuthAuthenticator.LoginAndAuthorizeUserAsync - OAuth check response status: {0}", authorizeResult.ResponseStatus);
                 // If user chose to abort login/authorize, exit
-                if (part1.ResponseStatus != WebAuthenticationStatus.Success)
+                if (authorizeResult.ResponseStatus != WebAuthenticationStatus.Success)
                 {
-                    return new ServiceAuthenticationResult { IsSuccess = false, StatusCode = (int)part1.ResponseStatus, ReasonPhrase = part1.ResponseErrorDetail.ToString() };
+                    return new ServiceAuthenticationResult { IsSuccess = false, StatusCode = (int)authorizeResult.ResponseStatus, ReasonPhrase = authorizeResult.ResponseErrorDetail.ToString() };
                 }
             }
             catch(System.Exception ex)
             {
-                return new ServiceAuthenticationResult { IsSuccess = false, StatusCode = part1 != null ? (int)part1.ResponseStatus : 0, ReasonPhrase = part1 != null ? part1.ResponseErrorDetail.ToString() : ex.Message };
+                return new ServiceAuthenticationResult { IsSuccess = false, StatusCode = authorizeResult != null ? (int)authorizeResult.ResponseStatus : 0, ReasonPhrase = authorizeResult != null ? authorizeResult.ResponseErrorDetail.ToString() : ex.Message };
             }
 
             // Parse OAuth data
-            var authorizeResponseParameters = ParseResponse(part1.ResponseData);
+            var authorizeResponseParameters = ParseResponse(authorizeResult.ResponseData);
             var oAuthVerifier = authorizeResponseParameters["oauth_verifier"];
 
             var accessTokenRequest = new WebServiceRequest
