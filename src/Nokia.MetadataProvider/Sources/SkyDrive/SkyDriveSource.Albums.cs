@@ -84,8 +84,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
 
         private async Task<Media> OnGetMediaMetadata(object item)
         {
-            Media media = await MakeSkyDriveMediaAsync(item);
-            return media;
+            return await MakeSkyDriveMediaAsync(item);
         }
 
         private bool Logout()
@@ -99,9 +98,7 @@ namespace Nokia.MetadataProvider.Sources.SkyDrive
             {
                 IDictionary<string, object> rollAlbum =
                     await _accessBehavior.GetAlbumMetadata(SkyDriveCameraRollPath);
-                Album album = MakeSkyDriveAlbum(rollAlbum);
-
-                return album;
+                return MakeSkyDriveAlbum(rollAlbum);
             }
             catch (Exception)
             {
