@@ -23,11 +23,10 @@ namespace StoryRendererController
 
         public static void AnalyticsEvent(StoryRendererAnalyticsEvent name)
         {
-            string e = name.ToString();
             // Call application provider analytics event call
             if (StoryRendererInterface.Instance.AnalyticsEvent != null)
             {
-                StoryRendererInterface.Instance.AnalyticsEvent(e);
+                StoryRendererInterface.Instance.AnalyticsEvent(name.ToString());
             }
         }
     }

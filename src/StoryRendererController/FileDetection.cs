@@ -34,9 +34,7 @@ namespace StoryRendererController
         private static DateTime FileWriteTime(string filename)
         {
             StorageFile file = StorageFile.GetFileFromPathAsync(filename).AsTask().Result;
-            var prop = file.DateCreated;
-
-            return prop.DateTime;
+            return file.DateCreated.DateTime;
         }
 
         public static bool IsVideo(string fileName)

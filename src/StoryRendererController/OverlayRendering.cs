@@ -123,8 +123,6 @@ namespace StoryRendererController
                 }
             }
 
-            Bitmap resultBitmap = null;
-
             // Size the container
             overlayRoot.Width = 1280;
             overlayRoot.Height = 720;
@@ -161,13 +159,7 @@ namespace StoryRendererController
                 Buffer.BlockCopy(readBytes, 0, pixels, 0, readBytes.Length);
             });
 
-            resultBitmap = new Bitmap(pixels, (int)srcW, (int)srcH);
-
-
-            // Return
-
-
-            return resultBitmap;
+            return new Bitmap(pixels, (int)srcW, (int)srcH);
         }
 
         private static async Task FixImageSources(UIElement element)
