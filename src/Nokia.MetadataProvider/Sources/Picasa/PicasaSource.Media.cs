@@ -55,14 +55,14 @@ namespace Nokia.MetadataProvider.Sources.Picasa
                         if (albumItems != null)
                             collection.AddRange(albumItems.Entries);
 
-                        var squareItems = new List<PicasaEntry>();
+                        var nonPhotoItems = new List<PicasaEntry>();
                         foreach (var content in collection)
                         {
                             if (content.MediaType != PicasaEntryType.Photo)
-                                squareItems.Add(content);
+                                nonPhotoItems.Add(content);
                         }
-                        foreach (var square in squareItems)
-                            collection.Remove(square);
+                        foreach (var nonPhotoItem in nonPhotoItems)
+                            collection.Remove(nonPhotoItem);
 
                         this.OnChildFilesChanged(collection.Count);
                     }

@@ -40,8 +40,7 @@ namespace Nokia.MetadataProvider.Web.WebService
                 {
                     using (response)
                     {
-                        var createResponseAsync = await CreateResponseAsync<T>(response);
-                        return createResponseAsync;
+                        return await CreateResponseAsync<T>(response);
                     }
                 }
                 else
@@ -59,15 +58,14 @@ namespace Nokia.MetadataProvider.Web.WebService
                 var uri = CreateUri(request, "POST");
                 string baseUrl = string.IsNullOrEmpty(uri.Query) ? uri.AbsoluteUri : uri.AbsoluteUri.Replace(uri.Query, string.Empty);
                 string parameter = uri.Query.Replace("?", string.Empty);
-                var dict = new StringContent(parameter, Encoding.UTF8, "application/x-www-form-urlencoded");
+                var content = new StringContent(parameter, Encoding.UTF8, "application/x-www-form-urlencoded");
 
                 AddHeaders(client, request);
-                var response = await client.PostAsync(baseUrl, dict);
+                var response = await client.PostAsync(baseUrl, content);
 
                 using (response)
                 {
-                    var createResponseAsync = await CreateResponseAsync<T>(response);
-                    return createResponseAsync;
+                    return await CreateResponseAsync<T>(response);
                 }
             }
         }
@@ -83,8 +81,7 @@ namespace Nokia.MetadataProvider.Web.WebService
                 var response = await client.DeleteAsync(uri);
                 using (response)
                 {
-                    var createResponseAsync = await CreateResponseAsync<T>(response);
-                    return createResponseAsync;
+                    return await CreateResponseAsync<T>(response);
                 }
             }
         }
@@ -155,8 +152,8 @@ namespace Nokia.MetadataProvider.Web.WebService
 
         private void AddOAuthParameters(IWebServiceRequest request)
         {
-            var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            string timestamp = ((long)(DateTime.UtcNow - time).TotalSeconds).ToString(NumberFormatInfo.InvariantInfo);
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            string timestamp = ((long)(DateTime.UtcNow - epoch).TotalSeconds).ToString(NumberFormatInfo.InvariantInfo);
             var nonceRandomString = string.Format("{0}{1}", CryptographicBuffer.GenerateRandomNumber() % 1337, DateTime.UtcNow.Ticks.ToString());
 
             request.Parameters.Add("oauth_nonce", nonceRandomString);
