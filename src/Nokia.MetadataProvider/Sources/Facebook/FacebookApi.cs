@@ -77,8 +77,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         public async Task<object> GetUserId(string userId)
         {
             var response = await this._facebookSourceClient.GetTaskAsync(userId);
-            var author = Deserialize<FacebookAuthor>(response.ToString());
-            return author;
+            return Deserialize<FacebookAuthor>(response.ToString());
         }
 
         /// <summary>
@@ -112,8 +111,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
             try
             {
                 var response = await this._facebookSourceClient.GetTaskAsync(userId);
-                var author = Deserialize<FacebookAuthor>(response.ToString());
-                return author;
+                return Deserialize<FacebookAuthor>(response.ToString());
             }
             catch (Exception)
             {
@@ -126,8 +124,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         /// </summary>
         public System.Uri GetLoginUrl(object loginParameters)
         {
-            var url = this._facebookSourceClient.GetLoginUrl(loginParameters);
-            return url;
+            return this._facebookSourceClient.GetLoginUrl(loginParameters);
         }
 
         /// <summary>
@@ -135,8 +132,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         /// </summary>
         public System.Uri GetLogOutUrl(object logoutParameters)
         {
-            var url = this._facebookSourceClient.GetLogoutUrl(logoutParameters);
-            return url;
+            return this._facebookSourceClient.GetLogoutUrl(logoutParameters);
         }
 
         /// <summary>
@@ -145,8 +141,7 @@ namespace Nokia.MetadataProvider.Sources.Facebook
         public async Task<object> GetVideosFromPath(string videoPath)
         {
             var response = await this._facebookSourceClient.GetTaskAsync(videoPath);
-            var author = Deserialize<FacebookVideoResponse>(response.ToString());
-            return author;
+            return Deserialize<FacebookVideoResponse>(response.ToString());
         }
         #endregion Public Methods
 
